@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class DetectionCollider : MonoBehaviour {
+
+	public HiddenObject hiddenObject;
+	public StatusManager statusManager;
+
+}

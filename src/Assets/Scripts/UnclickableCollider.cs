@@ -1,0 +1,6 @@
+using UnityEngine;
+using Destructible2D;
+
+public class UnclickableCollider : MonoBehaviour {
+
+}
