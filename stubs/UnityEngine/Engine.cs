@@ -47,9 +47,9 @@ namespace UnityEngine
             foreach (GameObject go in objects) if (go.name == name && !go.destroyed && go.activeInHierarchy) return go;
             return null;
         }
-        internal static GameObject FindByTag(string tag)
+        public static GameObject FindInactive(string name)
         {
-            foreach (GameObject go in objects) if (go.tag == tag && !go.destroyed && go.activeInHierarchy) return go;
+            foreach (GameObject go in objects) if (go.name == name && !go.destroyed) return go;
             return null;
         }
         internal static List<T> FindAll<T>(bool withInactiveAndAssets) where T : Object

@@ -160,7 +160,6 @@ namespace UnityEngine
         public T GetComponentInChildren<T>() { T t = GetComponent<T>(); if (t != null) return t; foreach (Transform child in transform) { t = child.gameObject.GetComponentInChildren<T>(); if (t != null) return t; } return default(T); }
 
         public static GameObject Find(string name) { return Engine.Find(name); }
-        public static GameObject FindWithTag(string tag) { return Engine.FindByTag(tag); }
 
         // Calls the method on every MonoBehaviour of this object, as Unity's SendMessage does.
         public void SendMessage(string methodName, object value = null)
