@@ -52,7 +52,7 @@ public class PatientAnimation : MonoBehaviour
 
 	#region Public Methods
 
-	public void SetAnimation (int track, string animationName, bool isLoop, float delay)
+	public void SetAnimation (int track, string animationName, bool isLoop, float delay = 0f)
 	{
 		StartCoroutine(SetAnimationRoutine (track, animationName, isLoop, delay));
 	}

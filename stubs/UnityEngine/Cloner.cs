@@ -77,6 +77,26 @@ namespace UnityEngine
                     if (Serialized(f)) f.SetValue(to, Copy(f.GetValue(from), f.FieldType, map, depth));
         }
 
+        internal static void Deserialize(object obj, Type type, int depth)
+        {
+            for (Type t = type; t != null && t != typeof(Component) && t != typeof(object); t = t.BaseType)
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (!Serialized(f) || f.FieldType.IsValueType || typeof(Object).IsAssignableFrom(f.FieldType)) continue;
+                    object v = f.GetValue(obj);
+                    if (v == null)
+                    {
+                        if (f.FieldType == typeof(string)) v = string.Empty;
+                        else if (f.FieldType.IsArray) v = Array.CreateInstance(f.FieldType.GetElementType(), 0);
+                        else if (depth < MaxDepth && !f.FieldType.IsAbstract) v = Activator.CreateInstance(f.FieldType, true);
+                        f.SetValue(obj, v);
+                    }
+                    if (v != null && depth < MaxDepth && IsSerializableClass(f.FieldType)) Deserialize(v, v.GetType(), depth + 1);
+                    else if (v is IList list && depth < MaxDepth)
+                        foreach (object item in list) if (item != null && IsSerializableClass(item.GetType())) Deserialize(item, item.GetType(), depth + 1);
+                }
+        }
+
         static object Copy(object value, Type type, Dictionary<Object, Object> map, int depth)
         {
             if (value == null) return null;

@@ -81,7 +81,7 @@ namespace UnityEngine
                 foreach (Component c in go.components.ToArray())
                 {
                     if (!(c is MonoBehaviour mb) || c.destroyed) continue;
-                    if (!mb.awoken) { mb.awoken = true; Message(mb, "Awake"); }
+                    if (!mb.awoken) Awake(mb);
                     if (mb.enabled && !mb.enabledState && go.activeInHierarchy && !mb.destroyed) Enable(mb);
                 }
             }
@@ -96,8 +96,14 @@ namespace UnityEngine
         internal static void Enable(Behaviour b)
         {
             if (!(b is MonoBehaviour mb) || mb.enabledState) return;
-            if (!mb.awoken) { mb.awoken = true; Message(mb, "Awake"); }
+            if (!mb.awoken) Awake(mb);
             mb.enabledState = true; Message(mb, "OnEnable");
+        }
+        static void Awake(MonoBehaviour mb)
+        {
+            mb.awoken = true;
+            Cloner.Deserialize(mb, mb.GetType(), 0);
+            Message(mb, "Awake");
         }
         internal static void Disable(Behaviour b)
         {

@@ -94,7 +94,7 @@ public class OvenManager : MonoBehaviour
 
 		AddAsh(ovenObject.GetComponent<PickableObject>().ashValue);
 
-		for(int i=0; i<ovenObject.GetComponent<RenderedParts>().renderers.Length; i++)
+		for(int i=0; i<ovenObject.GetComponent<RenderedParts>().renderers.Count; i++)
 		{
 			if(ovenObject.GetComponent<RenderedParts>().renderers[i] != null)
 			{

@@ -106,7 +106,7 @@ public class SpineAnimationSystem : MonoBehaviour {
 		StartCoroutine (AddAnimationRoutine (track, animationName, isLoop, delay));
 	}
 
-	public void SetAnimation (int track, string animationName, bool isLoop, float delay)
+	public void SetAnimation (int track, string animationName, bool isLoop, float delay = 0f)
 	{
 		StartCoroutine (SetAnimationRoutine (track, animationName, isLoop, delay));
 	}

@@ -80,7 +80,7 @@ public class SpriteFader : MonoBehaviour {
 		}
 	}
 
-	public void FadeOut (float speed, float delay) {
+	public void FadeOut (float speed, float delay = 0f) {
 		if (fadeMode == FadeModeComponent.None) {
 			return;
 		}
@@ -108,7 +108,7 @@ public class SpriteFader : MonoBehaviour {
 		}
 	}
 
-	public void FadeIn (float speed, float delay) {
+	public void FadeIn (float speed, float delay = 0f) {
 		if (fadeMode == FadeModeComponent.None) {
 			return;
 		}

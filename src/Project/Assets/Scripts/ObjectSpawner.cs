@@ -188,7 +188,7 @@ public class ObjectSpawner : MonoBehaviour
     readonly List<GameObject> objectDropQueue = new List<GameObject>();
 
     public List<GameObject> SpawnObjects(string obj, int amount, BlockManager.Block addToBlock, bool randomRotation, 
-        Vector3 offsetSpawnPos, bool flipX, bool flipY)
+        Vector3 offsetSpawnPos, bool flipX = false, bool flipY = false)
     {
         MasterAudio.PlaySound("oven-objects-drop");
 

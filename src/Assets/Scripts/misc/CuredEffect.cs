@@ -1,0 +1,6 @@
+public enum CuredEffect {
+	FadeOut,
+	Explode,
+	Animation,
+	SimplyDestroy
+}
