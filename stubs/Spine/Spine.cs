@@ -152,8 +152,9 @@ namespace Spine
         TrackEntry Start(TrackEntry e)
         {
             while (tracks.Count <= e.TrackIndex) tracks.Add(null);
+            TrackEntry replaced = tracks[e.TrackIndex];
             tracks[e.TrackIndex] = e;
-            Engine.Trace("[anim] " + owner.name + " " + e.TrackIndex + " " + e.Animation.Name + (e.Loop ? " loop" : ""));
+            if (replaced == null || replaced.Animation.Name != e.Animation.Name || replaced.Loop != e.Loop) Engine.Trace("[anim] " + owner.name + " " + e.TrackIndex + " " + e.Animation.Name + (e.Loop ? " loop" : ""));
             return e;
         }
 

@@ -28,7 +28,7 @@ namespace TMPro
         TMP_TextInfo info;
         string infoText;
 
-        public string text { get { return m_text; } set { m_text = value; } }
+        public string text { get { return m_text; } set { m_text = value; if (!string.IsNullOrEmpty(value)) Engine.Trace("[text] " + name + ": " + value); } }
 
         public TMP_TextInfo textInfo
         {

@@ -87,9 +87,12 @@ namespace UnityEngine
             }
         }
 
+        // The scene is built: its objects' and the assets' fields are deserialized, then they wake as in Unity.
         public static void EndLoad()
         {
             Loading = false;
+            foreach (GameObject go in Concat(objects, assets))
+                foreach (Component c in go.components) Cloner.Deserialize(c, c.GetType(), 0);
             foreach (GameObject go in objects.ToArray()) if (go.transform.parent == null) Wake(go);
         }
 
@@ -102,7 +105,6 @@ namespace UnityEngine
         static void Awake(MonoBehaviour mb)
         {
             mb.awoken = true;
-            Cloner.Deserialize(mb, mb.GetType(), 0);
             Message(mb, "Awake");
         }
         internal static void Disable(Behaviour b)
@@ -171,7 +173,11 @@ namespace UnityEngine
             return null;
         }
 
-        public static void LogException(Exception e) { Trace(e.GetType().Name + ": " + e.Message + "\n" + e.StackTrace); }
+        public static void LogException(Exception e)
+        {
+            string[] frames = (e.StackTrace ?? "").Split('\n');
+            Trace(e.GetType().Name + ": " + e.Message + "\n" + string.Join("\n", frames, 0, Math.Min(2, frames.Length)));
+        }
 
         static void Message(MonoBehaviour mb, string name, object arg = null)
         {

@@ -149,6 +149,7 @@ namespace UnityEngine
         public Component AddComponent(Type type)
         {
             var c = (Component)Activator.CreateInstance(type);
+            Cloner.Deserialize(c, type, 0);
             Attach(c);
             if (activeInHierarchy) Engine.Wake(this);
             return c;
