@@ -19,6 +19,13 @@ namespace Wunderdoktor.Host
         {
             Prefabs();
             Room();
+            Tools();
+            Creatures();
+            Challenges();
+            Story();
+            Oven();
+            Services();
+            Debugging();
             WireAll();
         }
 
