@@ -36,11 +36,10 @@ namespace Wunderdoktor.Tests
         public static int Count(string text) { return Engine.Lines.Count(l => l.Contains(text)); }
         public static T Get<T>(string name) where T : Component { return Player.Find(name).GetComponent<T>(); }
 
-        // From the menu through the train to the bell of the patient at act/position (a cheat where not 1/1), ringing it.
+        // From the menu through the train to the bell of the patient at act/position (the cheats where not 1/1), ringing it.
         public static void NewGameAt(int act = 1, int position = 1)
         {
-            if (act != 1) Play("call system CheatAct " + act);
-            if (position != 1) Play("call system CheatPos " + position);
+            if (act != 1 || position != 1) Play("call system CheatAct " + act, "call system CheatPos " + position);
             Play("call system StartNewGamePre " + act, "call system StartNewGame", "wait 10", "click bell", "wait 6");
         }
 

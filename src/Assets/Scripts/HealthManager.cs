@@ -96,6 +96,7 @@ public class HealthManager : MonoBehaviour {
 	void PatientDeath () {
 		EndTreatment (true);
 		SavegameSystem.instance.noDeaths = false;
+		AnalyticsMachine.TrackPlayerDeath ();
 		patientManager.patientStatus = "dead";
 		BlockManager.instance.PatientDeath ();
 		NeedleSystem.instance.PatientDeath ();
