@@ -284,6 +284,8 @@ namespace UnityEngine
         {
             Time.Advance(FixedStep);
             Input.NextFrame();
+            foreach (MonoBehaviour mb in Behaviours())
+                if (!mb.started && !mb.destroyed && mb.isActiveAndEnabled) { mb.started = true; Message(mb, "Start"); }
             if (Time.deltaTime > 0f) Physics2D.Step();
             Input.SendMouseEvents();
             foreach (MonoBehaviour mb in Behaviours())

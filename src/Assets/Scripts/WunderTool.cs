@@ -57,6 +57,9 @@ public class WunderTool : MonoBehaviour {
 			toolSpeedX = Time.deltaTime > 0f ? (p.x - t.x) / Time.deltaTime : 0f;
 			wundertool.transform.position = new Vector3 (p.x, p.y, t.z);
 		}
+		if (leechAmount > 0 && Mathf.Abs (toolSpeedX) > 30f) {
+			LeechScript.allLeeches[0].Detach ();
+		}
 
 		if (allowClicking && toolIsActive && currentTool == "hand" && Input.GetMouseButtonDown (0)) {
 			wundertoolSkel.state.SetAnimation (10, "use-hand", false);
