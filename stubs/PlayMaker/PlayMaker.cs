@@ -35,7 +35,7 @@ public class PlayMakerFSM : MonoBehaviour
         return this;
     }
 
-    public void Preprocess() { }
+    public void Preprocess() { if (!gameObject.isAsset) Engine.Trace("[fsm] " + name + "/" + FsmName + ": preprocess"); }
 
     void Start() { begun = true; Restart(); }
     void OnEnable() { if (begun) Restart(); }

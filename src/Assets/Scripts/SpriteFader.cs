@@ -241,6 +241,7 @@ public class SpriteFader : MonoBehaviour {
 	}
 	
 	void SetCurrentAlpha () {
+		lastInterval = Time.realtimeSinceStartup;
 		switch (fadeMode) {
 			case FadeModeComponent.SpriteRenderer:
 				a = r.color.a;
