@@ -138,7 +138,7 @@ public class ObstacleScript : MonoBehaviour
 				if (timeSlowIsActive)
 				{
 					skel.state.ClearTracks ();
-					skel.timeScale = 1f;
+					skel.timeScale = 1f; timeSlowIsActive = false;
 				}
 
 				if (afterPetrificationAnimation != string.Empty)

@@ -1,4 +1,5 @@
 // Stand-in for Master Audio 3.x (the sound device): every call logs what would play, stop, fade or change volume; nothing sounds.
+using System.Collections.Generic;
 using UnityEngine;
 using static System.FormattableString;
 
@@ -19,7 +20,13 @@ namespace DarkTonic.MasterAudio
 
         public static void FadeOutAllOfSound(string sType, float fadeTime) { Engine.Trace(Invariant($"[sound] fade-out-all {sType} time={fadeTime}")); }
         public static void StopAllOfSound(string sType) { Engine.Trace("[sound] stop-all " + sType); }
-        public static void SetGroupVolume(string sType, float volumeLevel) { Engine.Trace(Invariant($"[sound] group {sType} vol={volumeLevel}")); }
+        static readonly Dictionary<string, float> groupVolumes = new Dictionary<string, float>();
+        public static void SetGroupVolume(string sType, float volumeLevel)
+        {
+            if (groupVolumes.TryGetValue(sType, out float v) && v == volumeLevel) return;
+            groupVolumes[sType] = volumeLevel;
+            Engine.Trace(Invariant($"[sound] group {sType} vol={volumeLevel}"));
+        }
         public static void MuteEverything() { Engine.Trace("[sound] mute everything"); }
         public static void UnmuteEverything() { Engine.Trace("[sound] unmute everything"); }
         public static void StopPlaylist() { Engine.Trace("[sound] playlist stop"); }

@@ -24,6 +24,7 @@ namespace Wunderdoktor.Tests
             }
             Environment.SetEnvironmentVariable("WUNDERDOKTOR_DATA", Path.Combine(Folder, "save"));
             Engine.Echo = false;
+            UnityEngine.Random.InitState(1);
             Player.Start();
         }
 

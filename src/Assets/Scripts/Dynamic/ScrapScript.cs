@@ -64,8 +64,11 @@ public class ScrapScript : MonoBehaviour {
     
 
 	#region "Start"
-	private void Start () {
+	private void Awake () {
        scrapsSpawned += 1;
+	}
+
+	private void Start () {
         skel = GetComponent<Spine.Unity.SkeletonAnimation>();
 		skel.state.SetAnimation (10, "symbol-" + GetNewSymbol(), false);
 		skel.state.SetAnimation (11, "paper-" + GetNewPaper(), false);

@@ -124,7 +124,8 @@ public class InstrumentManager : MonoBehaviour {
 			freshTutorial = true;
 			StopCoroutine(TutorialRoutine());
 			StartCoroutine(TutorialRoutine());
-			symptomCured = false;
+			symptomCured = freeplayActivated = false;
+			rounds = initialRounds;
 		}
 	}
 
