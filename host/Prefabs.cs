@@ -18,23 +18,27 @@ namespace Wunderdoktor.Host
             Symptom("special/dialogue-symptom", "cured", build: go => go.AddComponent<DialogueSymptom>());
 
             // a wound to suture with the needle: its points in a row, stitched in order
-            Symptom("wound", "sutured", f => f.GetComponent<NeedlePointManager>().UnlockSymptom(), go =>
-            {
-                go.GetComponent<StatusManager>().toolNeeded = "needle";
-                var manager = go.AddComponent<NeedlePointManager>();
-                for (int i = 1; i <= 3; i++)
-                {
-                    GameObject point = Obj("suture-point-" + i, -0.6f + 0.3f * i, 0f, go);
-                    point.tag = "needlePoint";
-                    Circle<Collider2D>(point, 0.12f).enabled = false;
-                    point.AddComponent<NeedlePointCollision>();
-                    Skel(point).skeletonDataAsset.AddSlot("point", "point");
-                    point.AddComponent<SpineSlotFader>();
-                    manager.needlePoints.Add(new NeedlePointManager.NeedlePoint { pointGO = point, stitchID = i });
-                    manager.stitchOrder.Add(i);
-                }
-            });
+            Symptom("wound", "sutured", f => f.GetComponent<NeedlePointManager>().UnlockSymptom(), go => Stitches(go));
             Engine.BuildingAssets = false;
+        }
+
+        // The needle's part of a wound: three points in a row, stitched in order.
+        static NeedlePointManager Stitches(GameObject go)
+        {
+            go.GetComponent<StatusManager>().toolNeeded = "needle";
+            var manager = go.AddComponent<NeedlePointManager>();
+            for (int i = 1; i <= 3; i++)
+            {
+                GameObject point = Obj("suture-point-" + i, -0.6f + 0.3f * i, 0f, go);
+                point.tag = "needlePoint";
+                Circle<Collider2D>(point, 0.12f).enabled = false;
+                point.AddComponent<NeedlePointCollision>();
+                Skel(point).skeletonDataAsset.AddSlot("point", "point");
+                point.AddComponent<SpineSlotFader>();
+                manager.needlePoints.Add(new NeedlePointManager.NeedlePoint { pointGO = point, stitchID = i });
+                manager.stitchOrder.Add(i);
+            }
+            return manager;
         }
 
         static GameObject Particles(string name)

@@ -70,23 +70,8 @@ namespace Wunderdoktor.Host
             });
 
             // needle: a wound with a thorn beside its stitches, which goes when it is sutured
-            Symptom("thorn-wound", "sutured", f => f.GetComponent<NeedlePointManager>().UnlockSymptom(), go =>
-            {
-                go.GetComponent<StatusManager>().toolNeeded = "needle";
-                var manager = go.AddComponent<NeedlePointManager>();
-                for (int i = 1; i <= 3; i++)
-                {
-                    GameObject point = Obj("suture-point-" + i, -0.6f + 0.3f * i, 0f, go);
-                    point.tag = "needlePoint";
-                    Circle<Collider2D>(point, 0.12f).enabled = false;
-                    point.AddComponent<NeedlePointCollision>();
-                    Skel(point).skeletonDataAsset.AddSlot("point", "point");
-                    point.AddComponent<SpineSlotFader>();
-                    manager.needlePoints.Add(new NeedlePointManager.NeedlePoint { pointGO = point, stitchID = i });
-                    manager.stitchOrder.Add(i);
-                }
-                manager.obstaclePlaceholders.Add(Thorn(go, thorn, 0f, -0.4f));
-            });
+            Symptom("thorn-wound", "sutured", f => f.GetComponent<NeedlePointManager>().UnlockSymptom(),
+                go => Stitches(go).obstaclePlaceholders.Add(Thorn(go, thorn, 0f, -0.4f)));
 
             // lupe and patch: a wound that may be hidden, with an area where a patch is checked for its angle
             Symptom("patch-wound", "success", f => f.gameObject.GetComponentInChildren<AttachmentArea>().areaIsEnabled = true, go =>

@@ -95,9 +95,6 @@ namespace GameDataEditor
             return value != null;
         }
 
-        public static bool TryGetBool(this Dictionary<string, object> dict, string field, out bool value) { return TryGet(dict, field, out value); }
-        public static bool TryGetInt(this Dictionary<string, object> dict, string field, out int value) { return TryGet(dict, field, out value); }
-        public static bool TryGetFloat(this Dictionary<string, object> dict, string field, out float value) { return TryGet(dict, field, out value); }
 
         static bool TryGet<T>(Dictionary<string, object> dict, string field, out T value)
         {

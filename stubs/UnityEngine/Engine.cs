@@ -265,7 +265,6 @@ namespace UnityEngine
             invocations.Add(new Invocation { owner = owner, method = method, time = Time.time + time, repeat = repeat });
         }
         internal static void CancelInvoke(MonoBehaviour owner, string method) { invocations.RemoveAll(i => i.owner == (object)owner && (method == null || i.method == method)); }
-        internal static bool IsInvoking(MonoBehaviour owner, string method) { return invocations.Exists(i => i.owner == (object)owner && i.method == method); }
 
         static void RunInvocations()
         {

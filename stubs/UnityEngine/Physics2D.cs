@@ -147,12 +147,6 @@ namespace UnityEngine
             return hits.ToArray();
         }
 
-        public static Collider2D OverlapPoint(Vector2 point)
-        {
-            foreach (Collider2D c in Colliders()) if (c.gameObject.layer != IgnoreRaycastLayer && c.Contains(point)) return c;
-            return null;
-        }
-
         // The collider that the mouse messages go to: under the point, nearest to the camera (lowest z), the newest on a tie.
         internal static Collider2D TopmostAt(Vector2 point)
         {

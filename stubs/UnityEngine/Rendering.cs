@@ -31,7 +31,6 @@ namespace UnityEngine
         public bool enabled = true;
         public int sortingOrder;
         public string sortingLayerName = "Default";
-        public Material material;
         readonly MaterialPropertyBlock block = new MaterialPropertyBlock();
         public void SetPropertyBlock(MaterialPropertyBlock properties) { properties.CopyTo(block); }
         public void GetPropertyBlock(MaterialPropertyBlock properties) { block.CopyTo(properties); }
@@ -59,7 +58,6 @@ namespace UnityEngine
     {
         public float orthographicSize = 5f;
         public Rect rect = new Rect(0f, 0f, 1f, 1f);
-        public Color backgroundColor = Color.black;
         public static Camera main { get { foreach (Camera c in Engine.FindAll<Camera>(false)) if (c.tag == "MainCamera" && c.enabled) return c; return null; } }
 
         float Aspect { get { return Screen.width * rect.width / (Screen.height * rect.height); } }

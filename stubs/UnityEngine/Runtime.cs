@@ -29,18 +29,17 @@ namespace UnityEngine
     {
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
-        public static float unscaledDeltaTime { get; private set; }
         public static float realtimeSinceStartup { get; private set; }
         public static float timeScale = 1f;
         static float levelLoadTime;
         public static float timeSinceLevelLoad { get { return time - levelLoadTime; } }
         internal static void Advance(float step)
         {
-            unscaledDeltaTime = step; realtimeSinceStartup += step;
+            realtimeSinceStartup += step;
             deltaTime = step * timeScale; time += deltaTime;
         }
         internal static void LevelLoaded() { levelLoadTime = time; }
-        internal static void Reset() { time = deltaTime = unscaledDeltaTime = realtimeSinceStartup = levelLoadTime = 0f; timeScale = 1f; }
+        internal static void Reset() { time = deltaTime = realtimeSinceStartup = levelLoadTime = 0f; timeScale = 1f; }
     }
 
     // Input is set by the host (or a test) before a frame; the Down and Up calls are true on the frame of the change only.
@@ -57,7 +56,6 @@ namespace UnityEngine
         public static bool GetMouseButtonUp(int button) { return up[button]; }
         public static bool GetKeyDown(string name) { return keysDown.Contains(name.ToLowerInvariant()); }
 
-        public static void SetMouseScreen(Vector3 screen) { screenPosition = screen; }
         public static void SetMouseWorld(Vector3 world) { screenPosition = Camera.main != null ? Camera.main.WorldToScreenPoint(world) : world; }
         public static void SetButton(int button, bool isHeld) { held[button] = isHeld; }
         public static void PressKey(string name) { keysQueued.Add(name.ToLowerInvariant()); }
