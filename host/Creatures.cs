@@ -158,13 +158,6 @@ namespace Wunderdoktor.Host
             return go.GetComponent<PlayMakerFSM>();
         }
 
-        // A child that runs its action at each click on it.
-        static Collider2D Button(GameObject go, float radius, Action<PlayMakerFSM> pressed)
-        {
-            Add<PlayMakerFSM>(go, f => f.FsmName = "button").AddState("ready").AddState("pressed", pressed).AddTransition("*", "MOUSE DOWN", "pressed");
-            return Circle<Collider2D>(go, radius);
-        }
-
         // The hand can pick it once set pickable and pin it in the areas named.
         static void Pickable(GameObject go, params string[] areas)
         {

@@ -67,16 +67,16 @@ namespace Wunderdoktor.Host
             for (int i = 1; i <= 8; i++)
             {
                 int page = i;
-                almanach.bookmarkColliders.Add(OvenButton(Obj("bookmark-" + i, 4.6f, 3.5f - 0.7f * i, book), f => AlmanachManager.instance.ClickBookmark(page)));
+                almanach.bookmarkColliders.Add(Button(Obj("bookmark-" + i, 4.6f, 3.5f - 0.7f * i, book), 0.3f, f => AlmanachManager.instance.ClickBookmark(page)));
             }
-            OvenButton(Obj("arrow-left", -3.5f, -4f, book), f => AlmanachManager.instance.ClickArrow(false));
-            OvenButton(Obj("arrow-right", 3.5f, -4f, book), f => AlmanachManager.instance.ClickArrow(true));
+            Button(Obj("arrow-left", -3.5f, -4f, book), 0.3f, f => AlmanachManager.instance.ClickArrow(false));
+            Button(Obj("arrow-right", 3.5f, -4f, book), 0.3f, f => AlmanachManager.instance.ClickArrow(true));
             for (int i = 1; i <= 6; i++)
             {
                 int strip = i;
                 GameObject newspaper = Obj("newspaper-" + i, -3.8f, 3.5f - 0.7f * i, book);
                 Add<OverlayButton>(newspaper, b => { b.buttonID = "birdletter-" + strip; b.isAlmanachNewspaperButton = true; });
-                almanach.newspaperColls.Add(OvenButton(newspaper, f => { AlmanachManager.instance.PressNewspaperStrip(strip); f.GetComponent<OverlayButton>().ClickOverlayButton(); }));
+                almanach.newspaperColls.Add(Button(newspaper, 0.3f, f => { AlmanachManager.instance.PressNewspaperStrip(strip); f.GetComponent<OverlayButton>().ClickOverlayButton(); }));
                 almanach.newspaperColls[i - 1].enabled = false;
             }
             almanach.almanachBG = Add<SpriteFader>(Obj("almanach-bg", 0f, 0f, null, typeof(SpriteRenderer)));
@@ -187,13 +187,6 @@ namespace Wunderdoktor.Host
             var pickable = go.GetComponent<PickableObject>();
             pickable.ashValue = ash;
             pickable.attachmentAreas.Add(new PickableObject.WantedAttachmentArea { areaName = "oven" });
-        }
-
-        // A button whose FSM calls the action on a click.
-        static Collider2D OvenButton(GameObject go, Action<PlayMakerFSM> action)
-        {
-            Add<PlayMakerFSM>(go, f => f.FsmName = "button").AddState("idle").AddState("clicked", action).AddTransition("*", "MOUSE DOWN", "clicked");
-            return Circle<Collider2D>(go, 0.3f);
         }
 
         static Sprite OvenArt(string name) { return new Sprite { name = name }; }

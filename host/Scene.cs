@@ -71,6 +71,13 @@ namespace Wunderdoktor.Host
             return c as T;
         }
 
+        // A collider whose "button" FSM runs the action at each click on it.
+        static Collider2D Button(GameObject go, float radius, Action<PlayMakerFSM> pressed)
+        {
+            Add<PlayMakerFSM>(go, f => f.FsmName = "button").AddState("ready").AddState("pressed", pressed).AddTransition("*", "MOUSE DOWN", "pressed");
+            return Circle<Collider2D>(go, radius);
+        }
+
         // Unity's scene file wires every reference of a manager; here the ones that no path needs in a particular form
         // get a blank object of their type, out of the camera's view (a game script's on an inactive object).
         static void Wire(Component component, params string[] leaveEmpty) { Wire(component, component.GetType(), component.name + ".", leaveEmpty, 0); }
