@@ -65,7 +65,7 @@ namespace Wunderdoktor.Host
                 status.toolNeeded = "hand";
                 status.curedEffect = CuredEffect.Animation; status.curedAnimation = "idle-cured"; status.curedAnimationTrack = 1;
                 status.destroyAfterCured = status.disableCollidersOnCured = false;
-                var instrument = Add<InstrumentManager>(go, i => { i.instrumentSkel = Skel(go); i.objectManagerFSM = go.GetComponent<PlayMakerFSM>(); i.curedSound = "instrument-cured"; });
+                var instrument = Add<InstrumentManager>(go, i => { i.instrumentSkel = Skel(go); i.objectManagerFSM = go.GetComponent<PlayMakerFSM>(); i.curedSound = "instrument-cured"; i.initialRounds = 2; });
                 for (int id = 1; id <= 4; id++)
                 {
                     GameObject key = Obj("pollen-key-" + id, 0.4f * id - 1f, -0.5f, go);

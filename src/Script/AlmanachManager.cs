@@ -380,7 +380,7 @@ public class AlmanachManager : MonoBehaviour
             }
             else
             {
-                if (currentPage == activePages[0])
+                if (currentPage <= activePages[0])
                 {
                     currentPage = activePages[activePages.Count - 1];
                 }

@@ -41,6 +41,9 @@ namespace Wunderdoktor.Tests
             Assert.True(Logged("[fsm] music-symptom(Clone)/object-manager: unlock -> unlocked"));
             Play(SteinsMelody(mark));
             Assert.True(Logged("[fsm] music-symptom(Clone)/object-manager: cured -> cured"));
+            mark = Engine.Lines.Count;
+            Play("wait 1", "click pollen-key-1");
+            Assert.Contains("[sound] instruments-pollen-nose-c vol=1", Engine.Lines.Skip(mark));
             Play("wait 8");
             Assert.Equal(2, Get<PatientManager>("system").currentPosition);
             Assert.False(Logged("Exception"));

@@ -166,6 +166,12 @@ namespace Wunderdoktor.Tests
                 Assert.Equal(3, Count("[anim] almanach 101 setup-page-3"));
                 Play("click almanach-handle", "wait 1");
                 Assert.False(Almanach.isOpen);
+
+                // in the menu it opens on page 1, which holds no scrap: the left arrow wraps to the last page
+                Play("call system BackToMainMenu", "wait 3", "click almanach-handle", "wait 1.5", "click arrow-left", "wait 1");
+                Assert.True(Logged("[anim] almanach 101 setup-page-1"));
+                Assert.Equal(3, Count("[anim] almanach 101 setup-page-6"));
+                Assert.False(Logged("Exception"));
             });
         }
 

@@ -124,8 +124,7 @@ public class InstrumentManager : MonoBehaviour {
 			freshTutorial = true;
 			StopCoroutine(TutorialRoutine());
 			StartCoroutine(TutorialRoutine());
-			symptomCured = freeplayActivated = false;
-			rounds = initialRounds;
+			symptomCured = false;
 		}
 	}
 
