@@ -93,14 +93,16 @@ namespace Wunderdoktor.Host
                     .AddTransition("attached", "success", "cured").AddTransition("attached", "failure", "unlocked");
             });
 
-            // hand: a tonic and a pill for the mouth (the deadly pill is no cure, so it may stay), quest items for the chest (the right one locks)
+            // hand: a tonic and a pill for the mouth (the deadly pill is no cure, so it may stay; eaten, it runs its special event),
+            // quest items for the chest (the right one locks)
             foreach (string name in new[] { "tonic", "pill-deadly" })
                 Symptom(name, "eaten", f => f.GetComponent<PickableObject>().SetPickable(false), go =>
                 {
                     StatusManager status = go.GetComponent<StatusManager>();
                     status.isEdible = true;
                     status.isPersistent = name == "pill-deadly";
-                    Item(go, 0.12f, p => p.isAttachable = false).AddTransition("picked", "eaten", "cured");
+                    PlayMakerFSM fsm = Item(go, 0.12f, p => p.isAttachable = false).AddTransition("picked", "eaten", "cured");
+                    if (status.isPersistent) fsm.states.Find(s => s.name == "cured").actions.Add(f => PatientManager.instance.SpecialEvent(name));
                 });
             foreach (var (name, act) in new[] { ("amulet", 1), ("ring", 2) })
                 Symptom(name, "cured", f => f.GetComponent<PickableObject>().SetPickable(false), go =>

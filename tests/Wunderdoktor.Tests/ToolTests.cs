@@ -81,15 +81,22 @@ namespace Wunderdoktor.Tests
         }
 
         [Fact]
-        public void TheHandFeedsTheMouthHangsQuestItemsOnTheChestAndPullsTheSplinter()
+        public void TheHandFeedsTheMouthWhereTheDeadlyPillKillsHangsQuestItemsOnTheChestAndPullsTheSplinter()
         {
             Treat(5);
+            Play("mouse 1 1.6", "down", "mouse 0 1.2", "up", "wait 0.5");
+            Assert.True(Logged("[sound] patient-eating-deadly"));
+            Assert.Equal(0f, Wax());
+            Assert.True(Logged("[anim] patient 0 death"));
+
+            // the retry at the same position, cured with the deadly pill left alone
+            Play("wait 12", "click bell", "wait 8", "click glow-button", "wait 3");
+            Assert.Equal(2, Count("Patient: 1_5"));
             Play("mouse -0.2 1.6", "down", "mouse -3 0", "up");
             Assert.True(Logged("tonic(Clone)/object-manager: dropped -> unlocked"));
-            Play("down", "mouse 0 1.2", "up", "mouse 1 1.6", "down", "mouse 0 1.2", "up");
+            Play("down", "mouse 0 1.2", "up");
             Assert.True(Logged("[sound] patient-eating-cured"));
             Assert.True(Logged("tonic(Clone)/object-manager: eaten -> cured"));
-            Assert.True(Logged("[sound] patient-eating-deadly"));
 
             AttachmentArea chest = Get<AttachmentArea>("chest-area");
             Play("mouse 0.8 -0.5", "down", "mouse 0 0.2", "up");
