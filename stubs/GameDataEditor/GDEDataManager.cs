@@ -94,14 +94,5 @@ namespace GameDataEditor
             value = dict.TryGetValue(field, out object v) ? v as List<string> : null;
             return value != null;
         }
-
-
-        static bool TryGet<T>(Dictionary<string, object> dict, string field, out T value)
-        {
-            value = default(T);
-            if (!dict.TryGetValue(field, out object v)) return false;
-            value = (T)Convert.ChangeType(v, typeof(T), CultureInfo.InvariantCulture);
-            return true;
-        }
     }
 }

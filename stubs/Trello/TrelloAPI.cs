@@ -1,5 +1,6 @@
 // Stand-in for the Trello API for Unity: a local board store in the folder named by WUNDERDOKTOR_TRELLO,
-// each board a sub-folder, each list a sub-folder of its board; an uploaded card is a text file in its list's folder.
+// each board a sub-folder, each list a sub-folder of its board; an uploaded card is a text file in its list's folder
+// (numbered where its name is taken).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -43,12 +44,20 @@ namespace Trello
         public void SetCurrentList(string name) { currentList = Named(lists, name); Engine.Trace("[trello] list " + name + (currentList == null ? " not found" : "")); }
         public string GetCurrentListId() { return currentList ?? string.Empty; }
 
+        // The file of that name in the list's folder, or where it is taken, the first free "name (2)", "name (3)" ...
+        static string Free(string dir, string name)
+        {
+            string path = Path.Combine(dir, name);
+            for (int i = 2; File.Exists(path); i++) path = Path.Combine(dir, Path.GetFileNameWithoutExtension(name) + " (" + i + ")" + Path.GetExtension(name));
+            return path;
+        }
+
         public void UploadCard(TrelloCard card)
         {
             isUploaded = false;
             string file = string.Join("_", card.name.Split(Path.GetInvalidFileNameChars()));
-            File.WriteAllText(Path.Combine(card.idList, file + ".txt"), card.name + "\n" + card.desc);
-            if (card.fileSource != null) File.WriteAllBytes(Path.Combine(card.idList, card.fileName), card.fileSource);
+            File.WriteAllText(Free(card.idList, file + ".txt"), card.name + "\n" + card.desc);
+            if (card.fileSource != null) File.WriteAllBytes(Free(card.idList, card.fileName), card.fileSource);
             Engine.Trace("[trello] card '" + card.name + "' -> " + Path.GetFileName(card.idList) + (card.fileSource != null ? " + " + card.fileName : ""));
             isUploaded = true;
         }

@@ -124,12 +124,15 @@ namespace Wunderdoktor.Tests
             NewGameAt(4, 4);
             Play("click glow-button", "wait 3", "click boil-explode(Clone)", "click boil-fade(Clone)", "click boil-animate(Clone)", "click boil-destroy(Clone)");
             Assert.True(Logged("[d2d] fracture boil-explode(Clone) into 6"));
+            var pieces = Object.FindObjectsOfType<Destructible2D.D2dDestructible>().Where(d => d.name.StartsWith("boil-explode")).ToList();
+            Assert.Equal(6, pieces.Count);
+            Assert.All(pieces, d => Assert.NotEqual(Vector2.zero, d.GetComponent<Rigidbody2D>().velocity));
             Assert.Null(Player.Find("boil-destroy(Clone)"));
             Assert.NotNull(Player.Find("boil-animate(Clone)"));
             Assert.True(Logged("[anim] boil-animate(Clone) 0 popped"));
 
             Play("wait 1");
-            Assert.True(Logged("[d2d] destroy boil-explode(Clone)"));
+            Assert.Equal(6, Count("[d2d] destroy boil-explode(Clone)"));
             Assert.Null(Player.Find("boil-animate(Clone)"));
             Assert.Null(Player.Find("boil-fade(Clone)").transform.Find("art"));
             Assert.False(Logged("Exception"));

@@ -118,7 +118,7 @@ namespace Wunderdoktor.Tests
                 Assert.Equal(5, Get<SavegameSystem>("system").brC);
 
                 for (int i = 0; i < 6; i++) Play("call bug-report SubmitBugCard");
-                Assert.Equal(6, Count("[trello] card"));
+                Assert.Equal(6, Directory.GetFiles(nonSteam, "Report by Unknown at *.txt").Length);
                 Play("call bug-report InitBugReportMenu");
                 Assert.True(Active("error-button"));
                 Assert.False(Active("submit-button"));
