@@ -58,7 +58,7 @@ namespace Wunderdoktor.Host
             Engine.BuildingAssets = true;
 
             // the pollen nose: four keys; stein plays a song of them until the player plays it back, which cures it;
-            // a "Music" block's symptom, unlocked, has it ask for another song and is cured by that one
+            // a "Music" block's symptom, unlocked, has it ask for another song and is cured by that one (two rounds: recipe 4_1 has one Music block)
             Symptom("pollen-nose", "cured", f => f.GetComponent<InstrumentManager>().StartInstrument(), go =>
             {
                 var status = go.GetComponent<StatusManager>();
