@@ -167,7 +167,7 @@ public class AlmanachManager : MonoBehaviour
                 else
                 {
                     // duplicate anyway
-                    p = potentialScraps[0];
+                    p = null;
                 }
             }
             else
@@ -214,11 +214,6 @@ public class AlmanachManager : MonoBehaviour
                 DarkTonic.MasterAudio.MasterAudio.PlaySound("scrap-collect-duplicate", 1);
             }
 
-            // check if this is the first scrap collected
-            if (scraps.FindAll(x => x.isCollected == true).Count == 1)
-            {
-                SteamAchievements.instance.SetAchievement("FIRST_SCRAP");
-            }
             int d = p != null ? p.questAct : 0;
             int pos = p != null ? p.questPosition : 0;
             
@@ -259,6 +254,12 @@ public class AlmanachManager : MonoBehaviour
             c.GetComponent<PlaygroundParticlesC>().emit = true;
 
             
+        }
+
+        // check if this is the first scrap collected
+        if (scraps.FindAll(x => x.isCollected == true).Count == 1)
+        {
+            SteamAchievements.instance.SetAchievement("FIRST_SCRAP");
         }
 
         if (handleIsGlowing == false)

@@ -188,13 +188,20 @@ namespace Wunderdoktor.Tests
         }
 
         [Fact]
-        public void AWrongPearlStartsTheCodeOver()
+        public void AWrongPearlStartsTheCodeOverAndADeathTakesBackTheAcquiredGhostHead()
         {
             Treat(6);
             foreach (int pearl in new[] { 2, 1, 2, 1, 3, 1 }) Play("click pearl-" + pearl);
             Assert.False(Get<AttachmentArea>("jewel-socket").areaIsEnabled);
             foreach (int pearl in new[] { 2, 1, 3, 1 }) Play("click pearl-" + pearl);
             Assert.True(Get<AttachmentArea>("jewel-socket").areaIsEnabled);
+
+            SavegameSystem.PersistentTrigger acquired = Get<SavegameSystem>("system").persistentTriggers.Find(t => t.triggerID == "ghosthead-acquired");
+            Play("mouse 1 1.6", "down", "mouse 0.2 2.1", "wait 0.1", "up");
+            Assert.True(acquired.triggerBool);
+            Play("call system SpecialEvent pill-deadly", "wait 0.1");
+            Assert.True(Logged("[anim] patient 0 death"));
+            Assert.False(acquired.triggerBool);
         }
 
         [Fact]

@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.IO;
+using System.Runtime.Serialization.Formatters.Binary;
 using UnityEngine;
 using Xunit;
 using static Wunderdoktor.Tests.Game;
@@ -75,6 +77,11 @@ namespace Wunderdoktor.Tests
             Assert.Contains("Act 1, Part 2", Get<TMPro.TextMeshProUGUI>("continue-button").text);
             Play("call system ContinueGame", "wait 10", "click bell", "wait 6");
             Assert.True(Logged("Patient: 1_2"));
+
+            // a save file that holds another type than the savegame's is refused before that type is built
+            using (FileStream f = File.Create(Folder + "/save-session-savegame.wds")) new BinaryFormatter().Serialize(f, new List<string> { "no savegame" });
+            Play("call system PlayGameButton");
+            Assert.True(Logged("SerializationException: Savegame holds a type it may not"));
         }
 
         [Fact]

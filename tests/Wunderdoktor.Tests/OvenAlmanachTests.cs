@@ -173,6 +173,24 @@ namespace Wunderdoktor.Tests
                 Assert.Equal(3, Count("[anim] almanach 101 setup-page-6"));
                 Assert.False(Logged("Exception"));
             });
+
+            // an ash scrap as the first scrap (the almanac handed over by its event) is the first scrap too
+            Start();
+            Environment("WUNDERDOKTOR_STEAM", Path.Combine(Folder, "steam"), () =>
+            {
+                Start(keepSaves: true);
+                Play("call system CheatAct 3", "call system CheatPos 2", "call system ContinueGame", "wait 10", "call system SpecialEvent set-almanach-acquired");
+                NextPatient();
+                Burn("patient-letter(Clone)");
+                Play("wait 10");
+                NextPatient();
+                Burn("cursed-map(Clone)");
+                Burn("cursed-map(Clone)");
+                Play("wait 8", "click oven-lever", "wait 2");
+                Pick("scrap-ash(Clone)");
+                Assert.True(Logged("[sound] scrap-collect vol"));
+                Assert.True(Logged("[steam] achievement FIRST_SCRAP"));
+            });
         }
 
         [Fact]
@@ -186,6 +204,8 @@ namespace Wunderdoktor.Tests
             Play("wait 10");
             Start(keepSaves: true);
             NewGameAt(4, 7);
+            // the patient dies first: the retry's bell saves at this position, so the newspaper comes with no new highest one
+            Play("click glow-button", "wait 1", "call system SpecialEvent pill-deadly", "wait 15", "click bell", "wait 6");
             Play("click glow-button", "wait 4", "click bird-letter", "wait 1");
             Assert.Equal("newspaper-4", Get<SpriteRenderer>("overlay-image").sprite.name);
             Play("down", "up", "wait 1");

@@ -65,6 +65,20 @@ public class SavegameSystem : MonoBehaviour {
 		public bool resetAfterPatient;
 	}
 
+	// a save file may hold only the savegame's own types; any other is refused before it is built
+	class SavegameBinder : System.Runtime.Serialization.SerializationBinder {
+		static readonly Type[] savegameTypes = { typeof(SessionSavegame), typeof(ScrapsSavegame), typeof(PlayerPrefs), typeof(PersistentObjectSG), typeof(PersistentTrigger), typeof(AlmanachManager.AlmanachScrap),
+			typeof(List<PersistentObjectSG>), typeof(List<PersistentTrigger>), typeof(List<AlmanachManager.AlmanachScrap>), typeof(DayOfWeek) };
+
+		public override Type BindToType (string assemblyName, string typeName)
+		{
+			Type type = Array.Find (savegameTypes, t => t.FullName == typeName);
+			if (type == null)
+				throw new System.Runtime.Serialization.SerializationException ("Savegame holds a type it may not: " + typeName);
+			return type;
+		}
+	}
+
 	static SessionSavegame sessionSavegame = new SessionSavegame();
 	static ScrapsSavegame scrapsSavegame = new ScrapsSavegame();
 	static PlayerPrefs playerPrefs = new PlayerPrefs();
@@ -148,10 +162,10 @@ public class SavegameSystem : MonoBehaviour {
 		
 		if (File.Exists (Application.persistentDataPath + "-session-savegame.wds")) 
 		{
-			BinaryFormatter bf = new BinaryFormatter();
-			FileStream file = File.Open (Application.persistentDataPath + "-session-savegame.wds", FileMode.Open);
-			SessionSavegame loadedSave = (SessionSavegame)bf.Deserialize (file);
-			file.Close ();
+			BinaryFormatter bf = new BinaryFormatter() { Binder = new SavegameBinder() };
+			SessionSavegame loadedSave;
+			using (FileStream file = File.Open (Application.persistentDataPath + "-session-savegame.wds", FileMode.Open))
+				loadedSave = (SessionSavegame)bf.Deserialize (file);
 
             savedetails.Add (loadedSave.currentAct.ToString());
             savedetails.Add (loadedSave.currentPosition.ToString());
@@ -186,10 +200,11 @@ public class SavegameSystem : MonoBehaviour {
         sessionSavegame.wasStartedFromAct1 = wasStartedFromAct1; 
 
         BinaryFormatter bf = new BinaryFormatter();
-        FileStream file = File.Create (Application.persistentDataPath + "-session-savegame.wds");
-        bf.Serialize (file, sessionSavegame);
-        int fileSize = (int)file.Length;
-		file.Close();
+        int fileSize;
+        using (FileStream file = File.Create (Application.persistentDataPath + "-session-savegame.wds")) {
+            bf.Serialize (file, sessionSavegame);
+            fileSize = (int)file.Length;
+        }
 
         #region STEAM SAVE  
         if (CloudSavingEnabled())
@@ -233,15 +248,16 @@ public class SavegameSystem : MonoBehaviour {
 		if (((PatientManager.instance.currentAct * 100) + PatientManager.instance.currentPosition) > highestSavegameValue) {
 			scrapsSavegame.highestSavegameValue = ((PatientManager.instance.currentAct) * 100) + PatientManager.instance.currentPosition;
 			highestSavegameValue = scrapsSavegame.highestSavegameValue;
-			scrapsSavegame.gameFinishedOnce = gameFinishedOnce;
-			scrapsSavegame.highestNewspaperRead = highestNewspaperRead;
 		}
+		scrapsSavegame.gameFinishedOnce = gameFinishedOnce;
+		scrapsSavegame.highestNewspaperRead = highestNewspaperRead;
 
 		BinaryFormatter bf = new BinaryFormatter();
-		FileStream file = File.Create (Application.persistentDataPath + "-scraps-savegame.wds");
-		bf.Serialize (file, scrapsSavegame);
-		int fileSize = (int)file.Length;
-		file.Close();
+		int fileSize;
+		using (FileStream file = File.Create (Application.persistentDataPath + "-scraps-savegame.wds")) {
+			bf.Serialize (file, scrapsSavegame);
+			fileSize = (int)file.Length;
+		}
 		
 		#region STEAM SAVE  
 		if (CloudSavingEnabled())
@@ -265,10 +281,10 @@ public class SavegameSystem : MonoBehaviour {
 		playerPrefs.brD = System.DateTime.Today.DayOfWeek;
 		
 		BinaryFormatter bf = new BinaryFormatter();
-		FileStream file = File.Create (Application.persistentDataPath + "-player-prefs.wds");
-		bf.Serialize (file, playerPrefs);
-		int fileSize = (int)file.Length;
-		file.Close();
+		using (FileStream file = File.Create (Application.persistentDataPath + "-player-prefs.wds")) {
+			bf.Serialize (file, playerPrefs);
+			int fileSize = (int)file.Length;
+		}
 	}
 	
 	public bool LoadSessionSavegame ()
@@ -289,10 +305,9 @@ public class SavegameSystem : MonoBehaviour {
 
 		if (File.Exists (Application.persistentDataPath + "-session-savegame.wds")) 
 		{
-			BinaryFormatter bf = new BinaryFormatter();
-			FileStream file = File.Open (Application.persistentDataPath + "-session-savegame.wds", FileMode.Open);
-			sessionSavegame = (SessionSavegame)bf.Deserialize (file);
-			file.Close ();
+			BinaryFormatter bf = new BinaryFormatter() { Binder = new SavegameBinder() };
+			using (FileStream file = File.Open (Application.persistentDataPath + "-session-savegame.wds", FileMode.Open))
+				sessionSavegame = (SessionSavegame)bf.Deserialize (file);
 
 			changedTriggers.Clear();
 
@@ -329,10 +344,9 @@ public class SavegameSystem : MonoBehaviour {
 
 		if (File.Exists (Application.persistentDataPath + "-scraps-savegame.wds")) 
 		{
-			BinaryFormatter bf = new BinaryFormatter();
-			FileStream file = File.Open (Application.persistentDataPath + "-scraps-savegame.wds", FileMode.Open);
-			scrapsSavegame = (ScrapsSavegame)bf.Deserialize (file);
-			file.Close ();
+			BinaryFormatter bf = new BinaryFormatter() { Binder = new SavegameBinder() };
+			using (FileStream file = File.Open (Application.persistentDataPath + "-scraps-savegame.wds", FileMode.Open))
+				scrapsSavegame = (ScrapsSavegame)bf.Deserialize (file);
 
 			highestSavegameValue = scrapsSavegame.highestSavegameValue;
 
@@ -356,10 +370,9 @@ public class SavegameSystem : MonoBehaviour {
 	{
 		if (File.Exists (Application.persistentDataPath + "-player-prefs.wds")) 
 		{
-			BinaryFormatter bf = new BinaryFormatter();
-			FileStream file = File.Open (Application.persistentDataPath + "-player-prefs.wds", FileMode.Open);
-			playerPrefs = (PlayerPrefs)bf.Deserialize (file);
-			file.Close ();
+			BinaryFormatter bf = new BinaryFormatter() { Binder = new SavegameBinder() };
+			using (FileStream file = File.Open (Application.persistentDataPath + "-player-prefs.wds", FileMode.Open))
+				playerPrefs = (PlayerPrefs)bf.Deserialize (file);
 			
 			MenuSystem.instance.SetAudioVolume (playerPrefs.volume);
 			MenuSystem.instance.chosenResValue = playerPrefs.chosenResValue;
@@ -468,7 +481,7 @@ public class SavegameSystem : MonoBehaviour {
 	public void ChangePersistentTrigger (string triggerID, bool triggerBool)
 	{
 		PersistentTrigger po = persistentTriggers.Find (t => t.triggerID == triggerID);
-		changedTriggers.Add (po);
+		changedTriggers.Add (new PersistentTrigger { triggerID = po.triggerID, triggerBool = po.triggerBool });
 		po.triggerBool = triggerBool;
 	}
 	
@@ -482,7 +495,7 @@ public class SavegameSystem : MonoBehaviour {
 			
 	public void RestoreAllChangedTriggers ()
 	{		
-		for (int i = 0; i < changedTriggers.Count; i++) {
+		for (int i = changedTriggers.Count - 1; i >= 0; i--) {
 			PersistentTrigger pt = persistentTriggers.Find (t => t.triggerID == changedTriggers [i].triggerID);
 			
 			if (pt != null) {
