@@ -166,7 +166,7 @@ public class BugReportSystem : MonoBehaviour
 			"\n###Other Information" +
 			"\nSystem " + systemTime +
 			", " + systemDate +
-			"\nPlaytime: " + string.Format("{0:0}:{1:00}", Mathf.Floor(Time.time / 60), (Time.time % 60)) + " min\n";
+			"\nPlaytime: " + string.Format("{0:0}:{1:00}", Mathf.Floor(Time.time / 60), Mathf.Floor(Time.time % 60)) + " min\n";
 
 		card.idList = trello.GetCurrentListId();
 		

@@ -328,6 +328,7 @@ public class MenuSystem : MonoBehaviour
         masterVolume = volume;
 
         prefTimer = 0.6f;
+        lastInterval = Time.realtimeSinceStartup;
     }
 
     public TMP_Dropdown resDropdown;
