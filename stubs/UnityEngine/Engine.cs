@@ -293,9 +293,9 @@ namespace UnityEngine
             RunInvocations();
             RunCoroutines(false);
             foreach (MonoBehaviour mb in Behaviours()) if (mb.started && mb.isActiveAndEnabled) Message(mb, "LateUpdate");
-            RunCoroutines(true);
             foreach (var pair in destroyQueue.ToArray())
                 if (pair.Value <= Time.time) { destroyQueue.Remove(pair); DestroyNow(pair.Key); }
+            RunCoroutines(true);
             frameCount++;
             if (sceneToLoad != null) { string name = sceneToLoad; sceneToLoad = null; LoadNow(name); }
         }

@@ -202,6 +202,8 @@ namespace Wunderdoktor.Tests
             Play("call system SpecialEvent pill-deadly", "wait 0.1");
             Assert.True(Logged("[anim] patient 0 death"));
             Assert.False(acquired.triggerBool);
+            Play("wait 15", "click bell", "wait 6");
+            Assert.Equal(2, Count("Patient: 2_6"));
         }
 
         [Fact]
