@@ -343,7 +343,7 @@ public class PickableObject : MonoBehaviour
 	{
 		if (this.particlesToDisable != null)
 		{
-			base.StartCoroutine(this.DisableParticlesRoutine(delay));
+			base.StartCoroutine("DisableParticlesRoutine", delay);
 		}
 	}
 

@@ -176,8 +176,9 @@ namespace Wunderdoktor.Tests
             Assert.True(Logged("[anim] puppet 1 pantomime-arm-left-1"));
 
             Play("click ledger", "wait 1", "down", "up", "wait 1");
-            Play("mouse -1.6 -0.5", "down", "mouse -1.9 1", "mouse -2.2 2.2", "up", "wait 1");
+            Play("mouse -1.6 -0.5", "down", "mouse -1.9 1", "wait 0.4", "mouse -2.2 2.2", "up", "wait 1");
             Assert.True(Logged("[fsm] ik-bone-arm-left/anchor: return"));
+            Assert.Equal("finished", Get<PuppetHandler>("ik-handle-arm-left").targetStatus);
             Assert.False(Logged("ik-challenge(Clone)/object-manager: cured"));
             Play("mouse 0 2.2", "down", "mouse -0.6 2.5", "mouse -1.2 2.8", "up", "wait 1");
             Assert.True(Logged("[fsm] ik-challenge(Clone)/object-manager: cured -> cured"));

@@ -95,11 +95,18 @@ namespace Wunderdoktor.Tests
             StartDebug();
             NewGameAt();
             PatientManager pm = Get<PatientManager>("system");
+            // the table's listener also hears another event and, asked twice, the bell's closing: each is sent once
+            var listener = Get<SpinePlayMakerEventListener>("table");
+            listener.SpineEventListener(listener.gameObject, "bell-opened");
+            listener.SpineCompleteListener(listener.gameObject, "bell-closing");
+            listener.SpineCompleteListener(listener.gameObject, "bell-closing");
             Play("key f1", "wait 1", "key return");
             Assert.True(Player.Find("patient-editor").activeSelf);
             Assert.False(Player.Find("ash-mask").activeSelf);
             Assert.False(Player.Find("test-machine").activeSelf);
             Assert.True(Logged("[fsm] table/table: bell-closed -> closed"));
+            Assert.Equal(1, Count("[fsm] table/table: bell-closed"));
+            Assert.Equal(1, Count("[fsm] table/table: bell-closing"));
             Play("call system EditorLoadPatient");
             Assert.Equal("Grubb", pm.currentLastName);
 
@@ -129,7 +136,7 @@ namespace Wunderdoktor.Tests
             Spine.Slot other = Player.Find("slot-head-4").GetComponentInChildren<NeedlePointManager>().needlePoints[0].pointSkel.skeleton.FindSlot("point");
             Play("mouse -0.1 1.6", "down", "mouse 0.2 1.6", "wait 0.5");
             Assert.Equal(0f, other.A);
-            Play("mouse 0.5 1.6", "wait 0.2", "up", "wait 0.5");
+            Play("mouse 0.5 1.6", "wait 0.2", "up", "wait 0.7");
             Assert.Equal(1f, other.A);
 
             SpriteRenderer menuBackground = Get<SpriteRenderer>("menu-bg");
@@ -139,6 +146,14 @@ namespace Wunderdoktor.Tests
             Assert.Equal(1f, menuBackground.color.a);
             Play("key escape", "wait 1");
             Assert.Equal(0f, menuBackground.color.a);
+
+            // a fade loop tells each end once and waits out its pauses
+            SpriteFader overlay = Get<SpriteFader>("black-overlay");
+            int faded = 0;
+            overlay.OnFaded += e => faded++;
+            overlay.FadeInOutLoop(5f, 0.5f, 0.5f);
+            Play("wait 1.2");
+            Assert.Equal(2, faded);
         }
 
         [Fact]

@@ -16,6 +16,8 @@ namespace Wunderdoktor.Tests
         public void TheNeedleStitchesInOrderAndFallsBackToTheLastPointWhenLetGo()
         {
             Treat(1);
+            // the patient dies while the first line is drawn; the retry's lines are not faded away
+            Play("mouse -0.1 1.6", "down", "wait 0.2", "call system SpecialEvent pill-deadly", "wait 0.1", "up", "mouse 0.35 2", "wait 15", "click bell", "wait 12", "click glow-button", "wait 3");
             NeedleSystem needle = Get<NeedleSystem>("needle-system");
             NeedlePointManager wound = Get<NeedlePointManager>("wound(Clone)");
             Play("mouse 0.5 1.6", "down", "wait 0.2", "up");

@@ -166,7 +166,7 @@ public class SpineAnimationSystem : MonoBehaviour {
 	IEnumerator AddAnimationRoutine (int track, string animationName, bool isLoop, float delay) 
 	{
 		yield return new WaitForSeconds (delay);
-		skelAnim.state.AddAnimation (track, animationName, isLoop, delay);
+		skelAnim.state.AddAnimation (track, animationName, isLoop, 0f);
 	}
 
 

@@ -24,8 +24,8 @@ public class SpinePlayMakerEventListener : MonoBehaviour {
 		SkeletonAnimation skelAnim = spineObject.GetComponent <SkeletonAnimation> ();
 		if (!skelAnimEventListeningList.Contains (skelAnim)) {
 			skelAnimEventListeningList.Add (skelAnim);
+			skelAnim.state.Event += AnimationEventListener;
 		}
-		skelAnim.state.Event += AnimationEventListener;
 	}
 
 	public void SpineCompleteListener (GameObject spineObject, string anim) {
@@ -33,8 +33,8 @@ public class SpinePlayMakerEventListener : MonoBehaviour {
 		SkeletonAnimation skelAnim = spineObject.GetComponent <SkeletonAnimation> ();
 		if (!skelAnimCompleteListeningList.Contains (skelAnim)) {
 			skelAnimCompleteListeningList.Add (skelAnim);
+			skelAnim.state.Complete += AnimationCompleteListener;
 		}
-		skelAnim.state.Complete += AnimationCompleteListener;
 	}
 
 	void AnimationEventListener (Spine.TrackEntry trackEntry, Spine.Event e) {

@@ -155,6 +155,7 @@ public class SpriteFader : MonoBehaviour {
 			}
 			if (a >= 1) {
 				a = 1;
+				isFading = string.Empty;
 				if (!inOutLoop) {
 					if (!inOutOnce) {
 						isFading = string.Empty;
@@ -186,6 +187,7 @@ public class SpriteFader : MonoBehaviour {
 			}
 			if (a <= 0) {
 				a = 0;
+				isFading = string.Empty;
 				if (!inOutLoop) {
 					isFading = string.Empty;
 				} else {

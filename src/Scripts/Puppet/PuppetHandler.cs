@@ -116,7 +116,7 @@ public class PuppetHandler : MonoBehaviour {
                 }
             }
 
-            if (!overrideReached && Math.Abs(skeletonUtilityBone.overrideAlpha - 1f) > float.Epsilon) {
+            if (!overrideReached) {
                 skeletonUtilityBone.overrideAlpha += deltaTimeFloat;
 
                 if (skeletonUtilityBone.overrideAlpha >= 1f) {

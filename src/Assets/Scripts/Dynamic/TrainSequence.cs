@@ -77,6 +77,7 @@ public class TrainSequence : MonoBehaviour {
 		this.gameObject.SetActive(true);
 		
 		hueTarget = 0;
+		hue = 0;
 		gameStartSequence = false;
 		mBlock.SetFloat("_Hue", 0);
 		updateTSRenderer = true;

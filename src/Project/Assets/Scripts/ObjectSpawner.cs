@@ -241,6 +241,10 @@ public class ObjectSpawner : MonoBehaviour
             if (objectDropQueue[0] != null)
             {
                 yield return new WaitForSeconds(0.03f);
+                if (objectDropQueue[0] == null)
+                {
+                    continue;
+                }
                 Rigidbody2D r = objectDropQueue[0].GetComponent<Rigidbody2D>();
                 PickableObject po = objectDropQueue[0].GetComponent<PickableObject>();
                 StatusManager sm = objectDropQueue[0].GetComponent<StatusManager>();
@@ -291,8 +295,8 @@ public class ObjectSpawner : MonoBehaviour
             }
         }
         
-        yield return new WaitForEndOfFrame();
         dropQueueActive = false;
+        yield return new WaitForEndOfFrame();
         if (objectDropQueue.Count == 0)
         {
             objectDropQueue.Clear();

@@ -88,7 +88,7 @@ public class NeedleSystem : MonoBehaviour {
 	void DestroyUnfinishedLine() {
 		UnpauseNeedlePoints();
 		VectorLine clineObject = needleLines[needleLines.Count-1].cLine;
-		VectorLine vlineObject = needleLines[needleLines.Count-1].cLine;
+		VectorLine vlineObject = needleLines[needleLines.Count-1].vLine;
 		if(clineObject != null) clineObject.points2.Clear();
 		if(vlineObject != null) vlineObject.points2.Clear();
 
@@ -222,7 +222,7 @@ public class NeedleSystem : MonoBehaviour {
 
 	public void FadeAllLines() {
 		StopCoroutine("FadeLinesRoutine");
-		StartCoroutine(FadeLinesRoutine());
+		StartCoroutine("FadeLinesRoutine");
 	}
 
 	public void SuturingEnded() {
@@ -232,10 +232,10 @@ public class NeedleSystem : MonoBehaviour {
 	IEnumerator FadeLinesRoutine() {
         float newAlpha = 1f;
 		while(newAlpha > 0f) {
+			newAlpha -= 0.04f;
 			for(int i = 0; i < needleLines.Count; i++) {
 				
 				
-				newAlpha -= 0.04f;
 				Color curColor = needleLines[i].vLine.GetColor(0);
 				curColor.a = newAlpha;
 				needleLines[i].vLine.SetColor(curColor);

@@ -57,7 +57,7 @@ public class BurnableCheck : MonoBehaviour {
 
 		switch(type) {
 			case "fly" :
-				if(fliesChanceCalculated == false) {
+				if(fliesChanceCalculated == false || flyBurnableList.Count == 0) {
 					int halfFlyAmount = Mathf.FloorToInt(flyAmount / 2f);
 					for(int i = 0; i < flyAmount; i++) {
 						if(i < halfFlyAmount) {
