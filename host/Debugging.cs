@@ -86,7 +86,7 @@ namespace Wunderdoktor.Host
             string[] more = { "hand-left", "hand-right", "hat", "beard", "skel-head", "skel-arm-upper-left", "skel-arm-upper-right", "skel-arm-lower-left", "skel-arm-lower-right", "skel-hand-left", "skel-hand-right", "skel-torso" };
             foreach (PatientManager.PatientSkeleton s in pm.patientSkeletons)
             {
-                foreach (string slot in face) s.skeletonDataAsset.AddSlot(slot, "empty", slot + "-1", slot + "-2");
+                foreach (string slot in face) s.skeletonDataAsset.AddSlot(slot, "empty", slot + "-1", slot + "-2", slot + "-3");
                 foreach (string slot in more) s.skeletonDataAsset.AddSlot(slot, "empty");
                 s.skeletonDataAsset.AddSkin("default", ("head", "head-2"), ("clothed-torso", "clothed-torso-2"), ("nude-torso", "nude-torso-" + s.race + "-male"), ("nude-torso", "nude-torso-" + s.race + "-female"));
                 pm.allowedDecals.Add(new PatientManager.AllowedDecals { race = s.race, decalSprites = { "empty", "hair-" + s.race + "-1", "hair-" + s.race + "-2", "freckles" } });

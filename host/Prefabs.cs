@@ -16,6 +16,8 @@ namespace Wunderdoktor.Host
             Symptom("special/patient-entry-symptom", "p-entered", f => PatientManager.instance.PatientEntry());
             Symptom("special/patient-exit-symptom", "p-exited", f => PatientManager.instance.PatientExit());
             Symptom("special/dialogue-symptom", "cured", build: go => go.AddComponent<DialogueSymptom>());
+            // the pause block's symptom: unlocked, it waits its pauseTime and is cured
+            Symptom("special/pause-symptom", "FINISHED", f => f.states.Find(s => s.name == "unlocked").finishAfter = f.FsmVariables.GetFsmFloat("pauseTime").Value);
 
             // a wound to suture with the needle: its points in a row, stitched in order
             Symptom("wound", "sutured", f => f.GetComponent<NeedlePointManager>().UnlockSymptom(), go => Stitches(go));

@@ -135,6 +135,12 @@ public class MosquitoScript : MonoBehaviour
 		{
 			statusManager.attachmentSlot.occEgg = false;
 		}
+
+		if (!hasHatched && oldSlot != null) 
+		{
+			oldSlot.occEgg = false;
+			statusManager.attachmentSlot.occMosquito = false;
+		}
 	}
 
 

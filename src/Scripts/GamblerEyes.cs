@@ -53,6 +53,7 @@ public class GamblerEyes : MonoBehaviour {
 			eye.coll.enabled = false;
 		}
 		skel.state.ClearTracks();
+		StopAllCoroutines();
 	}
 
 	IEnumerator StartGamblerEyesRoutine () {

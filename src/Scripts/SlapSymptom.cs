@@ -52,7 +52,8 @@ public class SlapSymptom : MonoBehaviour
 	{
 		if (this.ownSkelAnim != null && this.onSlapperChargedAnimation != string.Empty && this.onSlapperChargedIdleAnimation != string.Empty)
 		{
-			this.ownSkelAnim.state.AddAnimation(5, this.onSlapperChargedIdleAnimation, true, 0.5f);
+			this.ownSkelAnim.state.SetAnimation(this.slapAnimTrack, this.onSlapperChargedAnimation, false);
+			this.ownSkelAnim.state.AddAnimation(this.slapAnimTrack, this.onSlapperChargedIdleAnimation, true, 0.5f);
 		}
 	}
 

@@ -47,6 +47,20 @@ namespace Wunderdoktor.Tests
             Play("wait 8");
             Assert.Equal(2, Get<PatientManager>("system").currentPosition);
             Assert.False(Logged("Exception"));
+
+            // started again, or asked for a song, while stein plays: one melody at a time
+            Start();
+            NewGameAt(4, 1);
+            Play("click glow-button", "wait 3", "call pollen-nose(Clone) StartInstrument");
+            mark = Engine.Lines.Count;
+            Play("wait 6");
+            Assert.InRange(Engine.Lines.Skip(mark).Count(l => l.StartsWith("[sound] instruments-stein-")), 4, 10);
+            DebugTests.StartDebug();
+            DebugTests.Paste(DebugTests.Entry, DebugTests.Go, "SpawnSingleSymptom|spawn=1|unlock=3|sym=pollen-nose|slot=slot-head-2", "Music:pollen-nose|spawn=1|unlock=3", DebugTests.Exit);
+            NewGameAt();
+            mark = Engine.Lines.Count;
+            Play("click glow-button", "wait 9");
+            Assert.InRange(Engine.Lines.Skip(mark).Count(l => l.StartsWith("[sound] instruments-stein-")), 4, 14);
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using ParticlePlayground;
 using PlaygroundSplines;
 using Spine.Unity;
@@ -12,12 +13,12 @@ namespace Wunderdoktor.Tests
 {
     public class DebugTests
     {
-        const string Entry = "PatientEntry|spawn=0|unlock=1", Go = "EmptyBlock:GO|spawn=1|unlock=2", Exit = "PatientExit|spawn=2|unlock=4";
+        internal const string Entry = "PatientEntry|spawn=0|unlock=1", Go = "EmptyBlock:GO|spawn=1|unlock=2", Exit = "PatientExit|spawn=2|unlock=4";
 
         static string Wound(string slot) { return "SpawnSingleSymptom|spawn=1|unlock=3|sym=wound|slot=" + slot + "|rot=0/0"; }
 
         // A start with the setting WUNDERDOKTOR_DEBUG=1 (the scene reads it while it is built).
-        static void StartDebug()
+        internal static void StartDebug()
         {
             Environment.SetEnvironmentVariable("WUNDERDOKTOR_DEBUG", "1");
             try { Start(); }
@@ -25,7 +26,7 @@ namespace Wunderdoktor.Tests
         }
 
         // Return opens the test machine, the row is pasted as a spreadsheet copies it, Return runs it.
-        static void Paste(params string[] cells)
+        internal static void Paste(params string[] cells)
         {
             Play("key return", "call test-machine-input Paste \"" + string.Join("\",\"", cells) + "\"", "key return");
         }
@@ -113,6 +114,9 @@ namespace Wunderdoktor.Tests
             Assert.Equal(pm.patientSkeletons.Find(s => s.race == "beak").skeletonDataAsset.GetSkeletonData(true), Get<SkeletonAnimation>("patient").skeleton.Data);
             Assert.Equal("nude-torso-beak-female", cells[17 + 10]);
             Assert.Equal("1_1_1_0", cells[45 + 10]);
+            var shuffled = new System.Collections.Generic.List<string>();
+            for (int i = 0; i < 8; i++) { Play("call system EditorShuffleSlotByString eyes"); shuffled.Add(Get<TextMeshProUGUI>("editor-eyes").text); }
+            Assert.Contains(shuffled.Zip(shuffled.Skip(1)), p => p.First != "1/3" && p.Second != "1/3" && p.First != p.Second);
 
             Play("key f1");
             Assert.False(Player.Find("patient-editor").activeSelf);

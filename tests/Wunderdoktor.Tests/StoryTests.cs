@@ -203,6 +203,14 @@ namespace Wunderdoktor.Tests
             held = Type(box);
             Assert.InRange(held[2], 1, 3);
             Assert.InRange(held[21], 30, 34);
+
+            // dialogues aborted while the patient speaks: its dialogue block is done and the next group comes
+            Start();
+            NewGameAt(1, 2);
+            Play("click glow-button", "wait 1.2");
+            Assert.True(Get<DialogueManager>("system").isDialoguePlaying);
+            Play("call system AbortAllDialogues", "wait 3");
+            Assert.True(Blocks.activeRecipe.blocks[3].isUnlocked);
         }
 
         // The oven lever bakes a bun; the hand carries it to the patient's mouth.

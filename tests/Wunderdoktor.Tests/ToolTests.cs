@@ -70,6 +70,8 @@ namespace Wunderdoktor.Tests
             Play(there, "wait 0.3");
             Assert.Equal("visible", Get<StatusManager>("patch-wound(Clone)").visibility);
             Assert.Equal(0, symptoms.hiddenSymptomAmount);
+            Play("call patch-wound(Clone) DetectObject");
+            Assert.Equal(0, symptoms.hiddenSymptomAmount);
 
             Play("wait 1.5", "mouse -0.8 -0.5", "down", there, "up");
             Assert.True(Logged("[sound] slap-failed"));

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 public partial class BlockManager {
@@ -47,13 +48,13 @@ public partial class BlockManager {
                         case "rot": block.symbioticRotation = value; break;
                         case "offset":
                             string[] offset = value.Split('/');
-                            block.symbioticOffset = new Vector2(float.Parse(offset[0]), float.Parse(offset[1]));
+                            block.symbioticOffset = new Vector2(float.Parse(offset[0], CultureInfo.InvariantCulture), float.Parse(offset[1], CultureInfo.InvariantCulture));
                             break;
                         case "target": block.symBlockTargetIndex = int.Parse(value); break;
                         case "list": block.listID = value; break;
                         case "order": block.overrideSortingOrder = int.Parse(value); break;
                         case "owner": block.dialogueOwner = value; break;
-                        case "delay": block.dialogueStartDelay = float.Parse(value); break;
+                        case "delay": block.dialogueStartDelay = float.Parse(value, CultureInfo.InvariantCulture); break;
                         case "anim": block.dialogueAnimationInfo = value; break;
                         case "say": block.dialogueParts.Add(value); break;
                         case "if": block.requiredDeltaConditions.Add(new SavegameSystem.PersistentTrigger { triggerID = value.TrimStart('!'), triggerBool = !value.StartsWith("!") }); break;

@@ -441,7 +441,7 @@ public partial class BlockManager : MonoBehaviour {
             case "PauseBlock":
                 GameObject obj = symptomManager.SpawnSymptom("special/pause-symptom", GameObject.Find("slot-head-1"), "0/0", new Vector2(0, 0), 0, "visible", false, false, block);
                 PlayMakerFSM fsm = obj.GetComponent<PlayMakerFSM>();
-                fsm.FsmVariables.GetFsmFloat("pauseTime").Value = float.Parse(block.configParts[1]);
+                fsm.FsmVariables.GetFsmFloat("pauseTime").Value = float.Parse(block.configParts[1], System.Globalization.CultureInfo.InvariantCulture);
                 break;
             case "AddPotentialSymptom":
                 symptomManager.AddPotentialSymptomParser(blockStepParameters, block.visibility);
@@ -639,7 +639,7 @@ public partial class BlockManager : MonoBehaviour {
         if(blockToCure == null) {
             yield break;
         }
-        if(blockToCure.blockObjects.FindAll(b => b != null && b.GetComponent<StatusManager>() != null && b.GetComponent<StatusManager>().isPersistent == true).Count == 0 && blockToCure.blockObjects.Count != 0) {
+        if(blockToCure.blockObjects.FindAll(b => b != null && b.GetComponent<StatusManager>() != null && b.GetComponent<StatusManager>().isPersistent == true).Count == 0 && blockToCure.blockObjects.FindAll(b => b != null).Count != 0) {
             blocksBeingCured.Remove(blockToCure);
             yield break;
         } else {

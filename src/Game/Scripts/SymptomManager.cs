@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 public class SymptomManager : MonoBehaviour {
@@ -37,7 +38,7 @@ public class SymptomManager : MonoBehaviour {
         GameObject symptom = Instantiate(prefab, attachmentSlot.transform);
         string[] angles = rotation.Split('/');
         symptom.transform.localPosition = new Vector3(offset.x, offset.y, -zIncrease);
-        symptom.transform.localEulerAngles = new Vector3(0f, 0f, Random.Range(float.Parse(angles[0]), float.Parse(angles[1])));
+        symptom.transform.localEulerAngles = new Vector3(0f, 0f, Random.Range(float.Parse(angles[0], CultureInfo.InvariantCulture), float.Parse(angles[1], CultureInfo.InvariantCulture)));
         zIncrease += 0.01f;
         Vector3 scale = symptom.transform.localScale;
         symptom.transform.localScale = new Vector3(flipX ? -scale.x : scale.x, flipY ? -scale.y : scale.y, scale.z);
@@ -84,7 +85,7 @@ public class SymptomManager : MonoBehaviour {
             path = parameters[0],
             attachmentSlot = GameObject.Find(parameters[1]),
             rotation = parameters[2],
-            offset = new Vector2(float.Parse(offset[0]), float.Parse(offset[1])),
+            offset = new Vector2(float.Parse(offset[0], CultureInfo.InvariantCulture), float.Parse(offset[1], CultureInfo.InvariantCulture)),
             visibility = visibility
         });
     }
@@ -119,6 +120,8 @@ public class SymptomManager : MonoBehaviour {
             StatusManager hostStatus = host.GetComponent<StatusManager>();
             SymbioticSlot symbioticSlot = hostStatus.GetFreeSymbioticSlot(type, listID);
             if(symbioticSlot == null) {
+                hosts.Remove(host);
+                i--;
                 continue;
             }
             int baseOrder = hostStatus.attachmentSlot != null ? hostStatus.attachmentSlot.sortingOrder : 0;

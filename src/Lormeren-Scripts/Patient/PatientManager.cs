@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using GameDataEditor;
@@ -976,7 +977,7 @@ public class PatientManager : MonoBehaviour
         }
 
         int originalChoice = slotInfo.currentSlotIndex;
-        int actualChoice = 0;
+        int actualChoice = originalChoice;
 
         ShuffleException shuffleException = slotInfo.shuffleExceptions.Find(s => s.race == currentRace);
         if (shuffleException != null && slotInfo.attachments.Count > 1)
@@ -1356,6 +1357,7 @@ public class PatientManager : MonoBehaviour
             ResetDecalSlider((i + 1).ToString() + "_scale-x");
             ResetDecalSlider((i + 1).ToString() + "_scale-y");
             ResetDecalSlider((i + 1).ToString() + "_rotation");
+            ResetDecalSlider((i + 1).ToString() + "_opacity");
         }
     }
 
@@ -1519,9 +1521,9 @@ public class PatientManager : MonoBehaviour
 
             s = Resources.Load("patient-decals/" + parts[0], typeof(Sprite)) as Sprite;
             parent = decalParents.Find(p => p.name == parts[1]);
-            Vector2 pos = new Vector2(float.Parse(parts[2]), float.Parse(parts[3]));
-            Vector2 scale = new Vector2(float.Parse(parts[4]), float.Parse(parts[5]));
-            float rot = float.Parse(parts[6]);
+            Vector2 pos = new Vector2(float.Parse(parts[2], CultureInfo.InvariantCulture), float.Parse(parts[3], CultureInfo.InvariantCulture));
+            Vector2 scale = new Vector2(float.Parse(parts[4], CultureInfo.InvariantCulture), float.Parse(parts[5], CultureInfo.InvariantCulture));
+            float rot = float.Parse(parts[6], CultureInfo.InvariantCulture);
 
             patientDecals[i].parent = parent;
             patientDecals[i].decalTransform.SetParent(parent.transform);
@@ -1531,8 +1533,8 @@ public class PatientManager : MonoBehaviour
             patientDecals[i].decalTransform.localEulerAngles = new Vector3(0, 0, rot);
             patientDecals[i].spriteRenderer.sortingOrder = parent.sortingOrder + i;
             patientDecals[i].isNudeDecal = bool.Parse(parts[7]);
-            patientDecals[i].opacity = float.Parse(parts[11]);
-            patientDecals[i].spriteRenderer.color = new Color(float.Parse(parts[8]), float.Parse(parts[9]), float.Parse(parts[10]), float.Parse(parts[11]));
+            patientDecals[i].opacity = float.Parse(parts[11], CultureInfo.InvariantCulture);
+            patientDecals[i].spriteRenderer.color = new Color(float.Parse(parts[8], CultureInfo.InvariantCulture), float.Parse(parts[9], CultureInfo.InvariantCulture), float.Parse(parts[10], CultureInfo.InvariantCulture), float.Parse(parts[11], CultureInfo.InvariantCulture));
             DecalNudeSync(i);
         }
     }
@@ -2009,7 +2011,7 @@ public class PatientManager : MonoBehaviour
         currentRace = allPatientAttributesValues[index].info[4];
 
         patientMBlock = new MaterialPropertyBlock();
-        currentPatientHue = float.Parse(allPatientAttributesValues[index].info[6]);
+        currentPatientHue = float.Parse(allPatientAttributesValues[index].info[6], CultureInfo.InvariantCulture);
         patientMBlock.SetFloat("_Hue", currentPatientHue);
         patientRenderer.SetPropertyBlock(patientMBlock);
 
@@ -2083,7 +2085,7 @@ public class PatientManager : MonoBehaviour
 
         List<string> parts = colorString.Split('_').ToList();
 
-        newColor = new Color(float.Parse(parts[0]), float.Parse(parts[1]), float.Parse(parts[2]), float.Parse(parts[3]));
+        newColor = new Color(float.Parse(parts[0], CultureInfo.InvariantCulture), float.Parse(parts[1], CultureInfo.InvariantCulture), float.Parse(parts[2], CultureInfo.InvariantCulture), float.Parse(parts[3], CultureInfo.InvariantCulture));
         return newColor;
     }
 
@@ -2376,6 +2378,7 @@ public class PatientManager : MonoBehaviour
             int trackToGo;
             areaBasedAnimationList.TryGetValue(symptom, out trackToGo);
             patientAnimation.SetAnimation(trackToGo, stringBefore + symptom.GetComponent<StatusManager>().attachmentSlot.area + stringAfter, isLooping, 0f);
+            areaBasedAnimationList.Remove(symptom);
             areaBasedAnimationCount = areaBasedAnimationCount - 1;
         }
     }
@@ -3326,6 +3329,7 @@ public class PatientManager : MonoBehaviour
 
             case "monochromitis":
                 MaterialPropertyBlock patientMBlock = new MaterialPropertyBlock();
+                patientMBlock.SetFloat("_Hue", currentPatientHue);
                 switch (monochromitisID)
                 {
                     case 0:

@@ -151,7 +151,7 @@ public class DialogueManager : MonoBehaviour
 		}
 		dialogueSymptom.anim = animationInfo;
 		dialogueSymptom.delay = startDelay;
-		StartCoroutine(DialogueSymptomRoutine(dialogueSymptom, block));
+		dialogueSymptom.StartCoroutine(DialogueSymptomRoutine(dialogueSymptom, block));
 	}
 
 	// the key's "p_" / "s_" names the owner: patient / stein

@@ -171,7 +171,7 @@ public class StatusManager : MonoBehaviour {
 		
 		renderedParts = GetComponent<RenderedParts>();
 		
-		if(curedEffect == CuredEffect.FadeOut) {
+		if(curedEffect == CuredEffect.FadeOut || fadeInOnSpawn) {
 			foreach(Renderer renderer in renderedParts.renderers) {
 				SpriteFader sf = renderer.gameObject.GetComponent<SpriteFader>() ?? renderer.gameObject.AddComponent<SpriteFader>();
 				if(renderer.gameObject.GetComponent<Destructible2D.D2dDestructible>() != null) {
@@ -228,7 +228,7 @@ public class StatusManager : MonoBehaviour {
 			patientManager.OnPatientStateChange -= OnPatientStateChangeListener;
 		}
 		
-		if(isBurnable && !isPersistent) {
+		if(isBurnable && !isPersistent && patientManager != null) {
 			patientManager.burnableCounter--;
 		}
 		
@@ -245,7 +245,7 @@ public class StatusManager : MonoBehaviour {
 				symbioticSlot.parentSymptom = gameObject;
 				treasureSlots.Add(new SymbioticSlotList());
 				treasureSlots[0].symbioticSlots.Add(symbioticSlot);
-			} else {
+			} else if(symbioticSlotList != null) {
 				symbioticSlotList.symbioticSlots.Shuffle();
 				symbioticSlot = symbioticSlotList.symbioticSlots.Find(s => s.isOccupied == false);
 			}
@@ -256,7 +256,7 @@ public class StatusManager : MonoBehaviour {
 				symbioticSlot.parentSymptom = gameObject;
 				ornamentSlots.Add(new SymbioticSlotList());
 				ornamentSlots[0].symbioticSlots.Add(symbioticSlot);
-			} else {
+			} else if(symbioticSlotList != null) {
 				symbioticSlotList.symbioticSlots.Shuffle();
 				symbioticSlot = symbioticSlotList.symbioticSlots.Find(s => s.isOccupied == false);
 			}

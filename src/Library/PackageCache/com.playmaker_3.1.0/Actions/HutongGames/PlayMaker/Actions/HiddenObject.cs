@@ -44,6 +44,9 @@ public class HiddenObject : MonoBehaviour {
 	}
 
 	public void DetectObject () {
+		if(statusManager.visibility == "visible") {
+			return;
+		}
 		if(!isCured) {
 			if (OnDetected != null) OnDetected(gameObject);
 

@@ -93,8 +93,8 @@ public class InstrumentManager : MonoBehaviour {
 				note.button.ActivateButton();
 			}
 
-			StopCoroutine(TutorialRoutine());
-			StartCoroutine(TutorialRoutine());
+			StopCoroutine("TutorialRoutine");
+			StartCoroutine("TutorialRoutine");
 		}
 	}
 
@@ -122,8 +122,8 @@ public class InstrumentManager : MonoBehaviour {
 				note.button.ActivateButton();
 			}
 			freshTutorial = true;
-			StopCoroutine(TutorialRoutine());
-			StartCoroutine(TutorialRoutine());
+			StopCoroutine("TutorialRoutine");
+			StartCoroutine("TutorialRoutine");
 			symptomCured = false;
 		}
 	}
@@ -200,7 +200,7 @@ public class InstrumentManager : MonoBehaviour {
 
 		// Check if after a delay, player has not pressed the buttons. Then start back tutorial
 		if(tutorialEnabled) {
-			StartCoroutine(TutorialRoutine());
+			StartCoroutine("TutorialRoutine");
 		}
 	}
 
