@@ -46,8 +46,7 @@ public class SpiderScript : MonoBehaviour
 		{
 			foreach (Renderer renderer in gameObject.GetComponent<RenderedParts>().renderers)
 			{
-				Renderer renderer2 = renderer;
-				renderer2.sortingOrder += 40;
+				renderer.sortingOrder += 40;
 			}
 		}
 	}
@@ -107,8 +106,7 @@ public class SpiderScript : MonoBehaviour
 		{
 			foreach (Renderer renderer in gameObject.GetComponent<RenderedParts>().renderers)
 			{
-				Renderer renderer2 = renderer;
-				renderer2.sortingOrder += 250;
+				renderer.sortingOrder += 250;
 			}
 		}
 	}

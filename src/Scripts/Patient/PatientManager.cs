@@ -3063,8 +3063,7 @@ public class PatientManager : MonoBehaviour
 
             #region Pill Deadly
             case "pill-deadly":
-                int watchdog = pillDeadlyID;
-                if (watchdog == 0)
+                if (pillDeadlyID == 0)
                 {
                     yield return new WaitForSeconds(0.01f);
                     pillDeadlyID++;
