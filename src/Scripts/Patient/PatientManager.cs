@@ -265,7 +265,7 @@ public class PatientManager : MonoBehaviour
         cageGO.SetActive(false);
 
         //Make sure FSMs are working after being disabled
-        PlayMakerFSM[] FSMs = Resources.FindObjectsOfTypeAll<PlayMakerFSM>() as PlayMakerFSM[];
+        PlayMakerFSM[] FSMs = Resources.FindObjectsOfTypeAll<PlayMakerFSM>();
         foreach (PlayMakerFSM FSM in FSMs)
         {
             FSM.Preprocess();

@@ -386,7 +386,7 @@ public class StatusManager : MonoBehaviour {
 				if(curedParticleRoot == null) {
 					curedParticleRoot = transform;
 				}
-				GameObject spawnedParticles = Instantiate(curedParticles, curedParticleRoot.position, Quaternion.identity) as GameObject;
+				GameObject spawnedParticles = Instantiate(curedParticles, curedParticleRoot.position, Quaternion.identity);
 				spawnedParticles.GetComponent<ParticlePlayground.PlaygroundParticlesC>().emit = true;
 			}
 			
