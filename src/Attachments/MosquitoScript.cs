@@ -149,8 +149,8 @@ public class MosquitoScript : MonoBehaviour
 	{
 		if (PatientManager.instance.patientStatus == "ready" && !statusManager.symptomIsCured && !statusManager.attachmentSlot.occEgg && !statusManager.attachmentSlot.occSym) 
 		{
-			BlockManager.Block stackUnderTile = BlockManager.instance.activeRecipe.blocks.Find (b => b.blockObjects.Contains (gameObject));
-			GameObject newEgg = SymptomManager.instance.SpawnSymptom ("mosquito", statusManager.attachmentSlot.gameObject, "0/0", Vector2.zero, eggRenderer.sortingOrder - statusManager.attachmentSlot.sortingOrder, "visible", false, false, stackUnderTile);
+			BlockManager.Block mosquitoBlock = BlockManager.instance.activeRecipe.blocks.Find (b => b.blockObjects.Contains (gameObject));
+			GameObject newEgg = SymptomManager.instance.SpawnSymptom ("mosquito", statusManager.attachmentSlot.gameObject, "0/0", Vector2.zero, eggRenderer.sortingOrder - statusManager.attachmentSlot.sortingOrder, "visible", false, false, mosquitoBlock);
 			BlockManager.instance.spawnedSymptoms.Add(newEgg);
 			newEgg.GetComponent<MosquitoScript> ().secondGeneration = true;
 			MasterAudio.PlaySound("mosquito-egg-laying");

@@ -132,13 +132,13 @@ public partial class BlockManager : MonoBehaviour {
 
     public void RefreshTestMachinePositionDropdown() {
         dropdownPosition.ClearOptions();
-        List<string> test = new List<string>();
+        List<string> positionOptions = new List<string>();
         ActRecipeList actRecipeList = actRecipeLists.Find(a => a.act == testMachineAct);
         for(int i = 0; i < actRecipeList.recipeList.Count; i++) {
-            test.Add(testMachineAct + "_" + (i + 1));
+            positionOptions.Add(testMachineAct + "_" + (i + 1));
         }
 
-        dropdownPosition.AddOptions(test);
+        dropdownPosition.AddOptions(positionOptions);
         dropdownPosition.value = 0;
     }
 
@@ -363,15 +363,15 @@ public partial class BlockManager : MonoBehaviour {
 
     #region BLOCK_EXECUTION
     private void ExecuteBlock(Block block) {
-        bool delayBlock = true;
+        bool conditionsMet = true;
         if(block.requiredDeltaConditions.Count != 0) {
             foreach(SavegameSystem.PersistentTrigger trigger in block.requiredDeltaConditions) {
                 if(savegameSystem.persistentTriggers.Find(trig => trig.triggerID == trigger.triggerID).triggerBool != trigger.triggerBool) {
-                    delayBlock = false;
+                    conditionsMet = false;
                 }
             }
         }
-        if(delayBlock == false) {
+        if(conditionsMet == false) {
             block.isSpawned = true;
             block.isUnlocked = true;
             block.isCured = true;
@@ -439,8 +439,8 @@ public partial class BlockManager : MonoBehaviour {
                 symptomManager.SpawnSymptom("special/cured-x-symptom", GameObject.Find("slot-head-1"), "0/0", new Vector2(0, 0), 0, "visible", false, false, block);
                 break;
             case "PauseBlock":
-                GameObject obj = symptomManager.SpawnSymptom("special/pause-symptom", GameObject.Find("slot-head-1"), "0/0", new Vector2(0, 0), 0, "visible", false, false, block);
-                PlayMakerFSM fsm = obj.GetComponent<PlayMakerFSM>();
+                GameObject pauseSymptom = symptomManager.SpawnSymptom("special/pause-symptom", GameObject.Find("slot-head-1"), "0/0", new Vector2(0, 0), 0, "visible", false, false, block);
+                PlayMakerFSM fsm = pauseSymptom.GetComponent<PlayMakerFSM>();
                 fsm.FsmVariables.GetFsmFloat("pauseTime").Value = float.Parse(block.configParts[1], System.Globalization.CultureInfo.InvariantCulture);
                 break;
             case "AddPotentialSymptom":
