@@ -1109,8 +1109,8 @@ public class PatientManager : MonoBehaviour
 
         foreach (var item in skel.Data.Animations)
         {
-            string lowerCaseItem = item.Name;
-            if (lowerCaseItem.Contains("death") == true || lowerCaseItem == "init" || lowerCaseItem.Contains("setup") == true || lowerCaseItem.Contains("enter") == true || lowerCaseItem.Contains("exit") == true)
+            string animationName = item.Name;
+            if (animationName.Contains("death") == true || animationName == "init" || animationName.Contains("setup") == true || animationName.Contains("enter") == true || animationName.Contains("exit") == true)
             {
                 continue;
             }
@@ -1219,7 +1219,7 @@ public class PatientManager : MonoBehaviour
 
     public void EditorShufflePatientSheetInfo(string type)
     {
-        string pool = string.Empty;
+        string chosenInfo = string.Empty;
 
         switch (type)
         {
@@ -1227,24 +1227,24 @@ public class PatientManager : MonoBehaviour
                 if (currentGender == "male")
                 {
                     allPatientSheetInfoValues[0].firstnames_male.Shuffle();
-                    pool = allPatientSheetInfoValues[0].firstnames_male[0];
+                    chosenInfo = allPatientSheetInfoValues[0].firstnames_male[0];
                 }
                 else if (currentGender == "female")
                 {
                     allPatientSheetInfoValues[0].firstnames_female.Shuffle();
-                    pool = allPatientSheetInfoValues[0].firstnames_female[0];
+                    chosenInfo = allPatientSheetInfoValues[0].firstnames_female[0];
                 }
-                firstnameInput.text = pool;
+                firstnameInput.text = chosenInfo;
                 break;
             case "lastname":
                 allPatientSheetInfoValues[0].lastnames.Shuffle();
-                pool = allPatientSheetInfoValues[0].lastnames[0];
-                lastnameInput.text = pool;
+                chosenInfo = allPatientSheetInfoValues[0].lastnames[0];
+                lastnameInput.text = chosenInfo;
                 break;
             case "occupation":
                 allPatientSheetInfoValues[0].occupations.Shuffle();
-                pool = allPatientSheetInfoValues[0].occupations[0];
-                occupationInput.text = pool;
+                chosenInfo = allPatientSheetInfoValues[0].occupations[0];
+                occupationInput.text = chosenInfo;
                 break;
             case "all":
                 EditorShufflePatientSheetInfo("firstname");
@@ -2033,17 +2033,17 @@ public class PatientManager : MonoBehaviour
             item.SetColor(new Color(1f, 1f, 1f, 1f));
         }
 
-        List<Spine.Slot> mySlotsTest = skel.Slots.ToList();
+        List<Spine.Slot> skelSlots = skel.Slots.ToList();
 
         for (int i = 0; i < skel.Slots.Count; i++)
         {
-            string currentSlotName = mySlotsTest[i].ToString();
+            string currentSlotName = skelSlots[i].ToString();
             string attachmentToGo = allPatientAttributesValues[index].info[i + 17];
             string colorToGo = allPatientAttributesValues[index].info[i + 45];
 
 
             skel.SetAttachment(currentSlotName, attachmentToGo);
-            mySlotsTest[i].SetColor(ColorStringParser(colorToGo));
+            skelSlots[i].SetColor(ColorStringParser(colorToGo));
         }
 
         skel.FindSlot("clothed-arm-upper-left").A = 1f;
@@ -3454,8 +3454,8 @@ public class PatientManager : MonoBehaviour
             case "apparition-returns":
                 if (savegameSystem.persistentTriggers.Find(t => t.triggerID == "ghosthead-acquired").triggerBool == true)
                 {
-                    GameObject tag = GameObject.Find("ghosthead(Clone)");
-                    tag.GetComponent<PickableObject>().isAttachable = true;
+                    GameObject ghostHead = GameObject.Find("ghosthead(Clone)");
+                    ghostHead.GetComponent<PickableObject>().isAttachable = true;
                     blockManager.StartBreak();
                 }
                 break;
