@@ -59,11 +59,11 @@ public class EelScript : MonoBehaviour {
 	void AnimationCompleteListener (Spine.TrackEntry trackEntry) {
 		if (!eelIsCured) {
 			if (trackEntry.IsComplete) {
-				string trackName = trackEntry.Animation.Name;
-				if (trackName == "bite") {
+				string animationName = trackEntry.Animation.Name;
+				if (animationName == "bite") {
 					playerWasBitten = false;
 					statusManager.LockOrnamentSymptoms();
-				} else if (trackName == "start") {
+				} else if (animationName == "start") {
 					skelAnim.state.SetAnimation(0,"idle",true);
 				}
 				lureCollider.enabled = true;				

@@ -134,9 +134,9 @@ public class GamblerEyes : MonoBehaviour {
 	}
 
 	void EyeShuffler () {
-		string animURL = "shuffle-" + (4-roundsLeft) + "-" + shuffleMods[UnityEngine.Random.Range(0,shuffleMods.Length)];
-		currentGamblerAnimation = animURL;
-		skel.state.SetAnimation(0,animURL,false);
+		string shuffleAnimation = "shuffle-" + (4-roundsLeft) + "-" + shuffleMods[UnityEngine.Random.Range(0,shuffleMods.Length)];
+		currentGamblerAnimation = shuffleAnimation;
+		skel.state.SetAnimation(0,shuffleAnimation,false);
 	}
 
 	void AnimationCompleteListener (Spine.TrackEntry trackEntry) {

@@ -285,8 +285,8 @@ public class GhostManager : MonoBehaviour {
 		newHammer.GetComponent<Renderer>().sortingOrder = engineerGhost.attachmentSlots[0].sortingOrder + 1;
 
 		// If slot is a head slot, change the sorting order
-		string textureInSlot = engineerGhost.attachmentSlots[0].area;
-		if(textureInSlot.Contains("head") || textureInSlot.Contains("eye") || textureInSlot.Contains("mouth") || textureInSlot.Contains("nose")) {
+		string slotArea = engineerGhost.attachmentSlots[0].area;
+		if(slotArea.Contains("head") || slotArea.Contains("eye") || slotArea.Contains("mouth") || slotArea.Contains("nose")) {
 			newHammer.GetComponent<Renderer>().sortingOrder += 150;
 		}
 

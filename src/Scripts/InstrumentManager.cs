@@ -169,7 +169,7 @@ public class InstrumentManager : MonoBehaviour {
 		freshTutorial = false;
 
 		while(playTutorial) {
-			GameObject chosenObject = Resources.Load("particles/stein-notes-a" + PatientManager.instance.currentAct, typeof(GameObject)) as GameObject;
+			GameObject notesParticle = Resources.Load("particles/stein-notes-a" + PatientManager.instance.currentAct, typeof(GameObject)) as GameObject;
 			Vector2 particlePos = PatientManager.instance.steinSkel.transform.position;
 			particlePos = new Vector2(particlePos.x, particlePos.y + 1.1f);
 			foreach(SongNote note in chosenSong.song) {
@@ -177,7 +177,7 @@ public class InstrumentManager : MonoBehaviour {
 				string noteTune = noteStrings[noteStrings.Count - 1];
 				DarkTonic.MasterAudio.MasterAudio.PlaySound("instruments-stein-" + noteTune);
 				
-				Instantiate(chosenObject, particlePos, Quaternion.identity);
+				Instantiate(notesParticle, particlePos, Quaternion.identity);
 				
 				yield return new WaitForSeconds(note.pauseAfterNote);
 
@@ -292,7 +292,7 @@ public class InstrumentManager : MonoBehaviour {
 
 		DarkTonic.MasterAudio.MasterAudio.PlaySound(curedSound, 1, null, curedSoundDelay);
 
-		int chosenBlock = BlockManager.instance.activeRecipe.blocks.FindIndex(b => b.blockObjects.Contains(gameObject));
+		int blockIndex = BlockManager.instance.activeRecipe.blocks.FindIndex(b => b.blockObjects.Contains(gameObject));
 
 		//Play outro animation when it reaches one round before end
 		if(rounds == initialRounds - 1) {
@@ -302,7 +302,7 @@ public class InstrumentManager : MonoBehaviour {
 		if(rounds == 0) {
 			HealthManager.instance.SteinAction("stein-transmission-stop");
 			StartFreeplay();
-		} else if(BlockManager.instance.activeRecipe.blocks[chosenBlock].chosenMethod != "Music") {
+		} else if(BlockManager.instance.activeRecipe.blocks[blockIndex].chosenMethod != "Music") {
 			HealthManager.instance.SteinAction("stein-transmission-stop");
 		}
 

@@ -71,8 +71,8 @@ public class PoisonManager : MonoBehaviour
 	private void SpawnPoisonPearl()
 	{
 		this.attachmentSlots.Shuffle<Transform>();
-		GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.poisonPearl, this.attachmentSlots[0].position, Quaternion.identity, null);
-		gameObject.GetComponent<Renderer>().sortingOrder = this.attachmentSlots[0].GetComponent<SymptomAttachmentSlot>().sortingOrder + 1;
-		gameObject.transform.localRotation = Quaternion.identity;
+		GameObject pearl = UnityEngine.Object.Instantiate<GameObject>(this.poisonPearl, this.attachmentSlots[0].position, Quaternion.identity, null);
+		pearl.GetComponent<Renderer>().sortingOrder = this.attachmentSlots[0].GetComponent<SymptomAttachmentSlot>().sortingOrder + 1;
+		pearl.transform.localRotation = Quaternion.identity;
 	}
 }

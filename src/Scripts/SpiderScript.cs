@@ -42,9 +42,9 @@ public class SpiderScript : MonoBehaviour
 			this.bezierPoints.Add(GameObject.Find("jump-bezier-" + (i + 1)).transform);
 		}
 		base.GetComponent<Renderer>().sortingOrder += 40;
-		foreach (GameObject gameObject in base.GetComponent<StatusManager>().ownedSymbioticSymptoms)
+		foreach (GameObject ownedSymptom in base.GetComponent<StatusManager>().ownedSymbioticSymptoms)
 		{
-			foreach (Renderer renderer in gameObject.GetComponent<RenderedParts>().renderers)
+			foreach (Renderer renderer in ownedSymptom.GetComponent<RenderedParts>().renderers)
 			{
 				renderer.sortingOrder += 40;
 			}
@@ -67,14 +67,14 @@ public class SpiderScript : MonoBehaviour
 		SpiderScript.availableSpiderPoints.Shuffle<int>();
 		this.index = SpiderScript.availableSpiderPoints[0];
 		SpiderScript.availableSpiderPoints.RemoveAt(0);
-		Vector3[] array = new Vector3[]
+		Vector3[] pathPoints = new Vector3[]
 		{
 			base.transform.position,
 			this.bezierPoints[this.index].position,
 			base.transform.position,
 			this.spiderPoints[this.index].position
 		};
-		LTBezierPath ltbezierPath = new LTBezierPath(array);
+		LTBezierPath ltbezierPath = new LTBezierPath(pathPoints);
 		this.lt = LeanTween.move(base.gameObject, ltbezierPath, 1.5f).setOrientToPath2d(false).setEase(LeanTweenType.easeInOutQuad);
 		this.lt.setOnComplete(new Action(this.SpiderReachedTable));
 	}
@@ -102,9 +102,9 @@ public class SpiderScript : MonoBehaviour
 		this.reachedTable = true;
 		this.TestIfEyesShouldOpen();
 		base.GetComponent<Renderer>().sortingOrder += 250;
-		foreach (GameObject gameObject in base.GetComponent<StatusManager>().ownedSymbioticSymptoms)
+		foreach (GameObject ownedSymptom in base.GetComponent<StatusManager>().ownedSymbioticSymptoms)
 		{
-			foreach (Renderer renderer in gameObject.GetComponent<RenderedParts>().renderers)
+			foreach (Renderer renderer in ownedSymptom.GetComponent<RenderedParts>().renderers)
 			{
 				renderer.sortingOrder += 250;
 			}
@@ -120,8 +120,8 @@ public class SpiderScript : MonoBehaviour
 	{
 		base.GetComponent<AmbientSoundManager>().StopAmbient();
 		this.isCured = true;
-		List<Collider2D> list = this.hitboxObject.GetComponents<Collider2D>().ToList<Collider2D>();
-		list[0].enabled = false;
+		List<Collider2D> hitboxColliders = this.hitboxObject.GetComponents<Collider2D>().ToList<Collider2D>();
+		hitboxColliders[0].enabled = false;
 	}
 
 	private void Update()
