@@ -13,7 +13,7 @@ public class HealthManager : MonoBehaviour {
 	public SkeletonAnimation steinSkel;
 	public Collider2D glowButtonColl;
 	public SteinStatus steinStatus;
-	public float wax = 100f;
+	public float wax = maxWax;
 	public float decaySpeed = 1f;
 	public bool godMode;
 	[HideInInspector]
