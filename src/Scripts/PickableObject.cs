@@ -140,8 +140,7 @@ public class PickableObject : MonoBehaviour
 			this.attachmentAreaStrings.Add(this.attachmentAreas[i].areaName);
 		}
 		this.objectName = base.gameObject.name;
-		string str = "(Clone)";
-		if (this.objectName.Contains(str))
+		if (this.objectName.Contains("(Clone)"))
 		{
 			this.objectName = this.objectName.Remove(this.objectName.Length - 7);
 		}
@@ -267,21 +266,17 @@ public class PickableObject : MonoBehaviour
 		{
 			foreach (Renderer renderer in this.renderedParts.renderers)
 			{
-				Renderer renderer2 = renderer;
-				renderer2.sortingOrder += 1500;
-				Renderer renderer3 = renderer;
-				renderer3.sortingOrder -= this.currentSortingOrderOffset;
+				renderer.sortingOrder += 1500;
+				renderer.sortingOrder -= this.currentSortingOrderOffset;
 			}
 			if (this.statusManager != null)
 			{
 				for (int i = 0; i < this.statusManager.ownedSymbioticSymptoms.Count; i++)
 				{
-					foreach (Renderer renderer4 in this.statusManager.ownedSymbioticSymptoms[i].GetComponent<RenderedParts>().renderers)
+					foreach (Renderer renderer in this.statusManager.ownedSymbioticSymptoms[i].GetComponent<RenderedParts>().renderers)
 					{
-						Renderer renderer5 = renderer4;
-						renderer5.sortingOrder += 1500;
-						Renderer renderer6 = renderer4;
-						renderer6.sortingOrder -= this.currentSortingOrderOffset;
+						renderer.sortingOrder += 1500;
+						renderer.sortingOrder -= this.currentSortingOrderOffset;
 					}
 				}
 			}

@@ -21,7 +21,7 @@ public class SpineEventSoundManager : MonoBehaviour {
 	}
 
 	void AnimationEventListener (Spine.TrackEntry trackEntry, Spine.Event e) {
-		string eventName = (string) e.ToString ();
+		string eventName = e.ToString ();
 		if (eventName.Contains ("cs-")) {
 			DarkTonic.MasterAudio.MasterAudio.PlaySound(eventName);
 		} else {
