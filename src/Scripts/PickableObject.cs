@@ -201,18 +201,18 @@ public class PickableObject : MonoBehaviour
 
 	public void AutoSetAttachmentArea(string bodyPart, int areaID)
 	{
-		string arg;
+		string side;
 		if (this.originObject.GetComponent<StatusManager>().attachmentSlot.area.Contains("right"))
 		{
-			arg = "right";
+			side = "right";
 		}
 		else
 		{
-			arg = "left";
+			side = "left";
 		}
-		string text = bodyPart + "-" + arg;
-		this.attachmentAreas[areaID].areaName = text;
-		this.attachmentAreaStrings[areaID] = text;
+		string areaName = bodyPart + "-" + side;
+		this.attachmentAreas[areaID].areaName = areaName;
+		this.attachmentAreaStrings[areaID] = areaName;
 	}
 
 	public void SetPickable(bool stayPinned)
@@ -346,8 +346,8 @@ public class PickableObject : MonoBehaviour
 	{
 		if (this.respawnAnimation != string.Empty)
 		{
-			SkeletonAnimation component = base.GetComponent<SkeletonAnimation>();
-			component.state.SetAnimation(0, this.respawnAnimation, false);
+			SkeletonAnimation skelAnim = base.GetComponent<SkeletonAnimation>();
+			skelAnim.state.SetAnimation(0, this.respawnAnimation, false);
 		}
 	}
 
@@ -378,12 +378,12 @@ public class PickableObject : MonoBehaviour
 	{
 		if (this.useProxyAttacher == null && base.tag != "bodyCollider" && this.isPickable && !this.isAttached && this.isPicked && coll.tag == "attachmentArea" && this.attachmentArea == null)
 		{
-			AttachmentArea component = coll.GetComponent<AttachmentArea>();
-			if (!component.isOven && component.isReady && !component.occupiedBy.Contains(base.gameObject) && component.occupiedBy.Count < component.maxOccupation)
+			AttachmentArea area = coll.GetComponent<AttachmentArea>();
+			if (!area.isOven && area.isReady && !area.occupiedBy.Contains(base.gameObject) && area.occupiedBy.Count < area.maxOccupation)
 			{
 				this.attachmentArea = coll.gameObject;
 			}
-			else if (component.isOven)
+			else if (area.isOven)
 			{
 				if (this.attachmentAreas.Find((PickableObject.WantedAttachmentArea ar) => ar.areaName == "oven") != null)
 				{
@@ -393,8 +393,8 @@ public class PickableObject : MonoBehaviour
 		}
 		else if (this.useProxyAttacher == null && base.tag != "bodyCollider" && this.isPickable && !this.isAttached && !this.isPicked && coll.tag == "attachmentArea" && this.attachmentArea == null)
 		{
-			AttachmentArea component2 = coll.GetComponent<AttachmentArea>();
-			if (component2.isOven && component2.isReady && this.attachmentAreas.Find((PickableObject.WantedAttachmentArea ar) => ar.areaName == "oven") != null && !component2.occupiedBy.Contains(base.gameObject))
+			AttachmentArea area = coll.GetComponent<AttachmentArea>();
+			if (area.isOven && area.isReady && this.attachmentAreas.Find((PickableObject.WantedAttachmentArea ar) => ar.areaName == "oven") != null && !area.occupiedBy.Contains(base.gameObject))
 			{
 				this.attachmentArea = coll.gameObject;
 				this.wunderTool.PinObject(this.attachmentArea, base.gameObject);

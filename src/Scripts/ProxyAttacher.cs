@@ -33,14 +33,14 @@ public class ProxyAttacher : MonoBehaviour
 	{
 		if (this.p.isPickable && !this.p.isAttached && this.p.isPicked && coll.tag == "attachmentArea" && this.p.attachmentArea == null)
 		{
-			AttachmentArea component = coll.GetComponent<AttachmentArea>();
-			if (!component.isOven && component.isReady && !component.occupiedBy.Contains(base.gameObject) && component.occupiedBy.Count < component.maxOccupation)
+			AttachmentArea area = coll.GetComponent<AttachmentArea>();
+			if (!area.isOven && area.isReady && !area.occupiedBy.Contains(base.gameObject) && area.occupiedBy.Count < area.maxOccupation)
 			{
 				this.p.attachmentArea = coll.gameObject;
 			}
-			else if (component.isOven)
+			else if (area.isOven)
 			{
-				if (this.p.attachmentAreas.Find((PickableObject.WantedAttachmentArea ar) => ar.areaName == "oven") != null && !component.occupiedBy.Contains(base.gameObject))
+				if (this.p.attachmentAreas.Find((PickableObject.WantedAttachmentArea ar) => ar.areaName == "oven") != null && !area.occupiedBy.Contains(base.gameObject))
 				{
 					this.p.attachmentArea = coll.gameObject;
 				}
@@ -48,8 +48,8 @@ public class ProxyAttacher : MonoBehaviour
 		}
 		else if (this.p.isPickable && !this.p.isAttached && !this.p.isPicked && coll.tag == "attachmentArea" && this.p.attachmentArea == null)
 		{
-			AttachmentArea component2 = coll.GetComponent<AttachmentArea>();
-			if (component2.isOven && this.p.attachmentAreas.Find((PickableObject.WantedAttachmentArea ar) => ar.areaName == "oven") != null && !component2.occupiedBy.Contains(base.gameObject))
+			AttachmentArea area = coll.GetComponent<AttachmentArea>();
+			if (area.isOven && this.p.attachmentAreas.Find((PickableObject.WantedAttachmentArea ar) => ar.areaName == "oven") != null && !area.occupiedBy.Contains(base.gameObject))
 			{
 				this.p.attachmentArea = coll.gameObject;
 				WunderTool.instance.PinObject(this.p.attachmentArea, this.p.gameObject);

@@ -10,11 +10,11 @@ public class RenderedParts : MonoBehaviour
 
 	private void Awake()
 	{
-		foreach (GameObject gameObject in this.gameObjects)
+		foreach (GameObject part in this.gameObjects)
 		{
-			if (gameObject.GetComponent<Renderer>())
+			if (part.GetComponent<Renderer>())
 			{
-				this.renderers.Add(gameObject.GetComponent<Renderer>());
+				this.renderers.Add(part.GetComponent<Renderer>());
 			}
 		}
 	}
