@@ -6,11 +6,11 @@ using DarkTonic.MasterAudio;
 
 public class ExplodingObject : MonoBehaviour {
 
-	WunderTool v;
+	WunderTool wunderTool;
 
 	// Use this for initialization
 	void Start () {
-		v = GameObject.Find("system").GetComponent<WunderTool>();
+		wunderTool = GameObject.Find("system").GetComponent<WunderTool>();
 	}
 
 	public float explosionForce = 1.5f;
@@ -59,15 +59,15 @@ public class ExplodingObject : MonoBehaviour {
         	Destroy(transform.GetComponent<PlayMakerFSM>());
         }
 
-		if (v.pickedObject == gameObject) {
+		if (wunderTool.pickedObject == gameObject) {
 			if (transform.GetComponent<SliderJoint2D>() != null) {
 	        	Destroy(transform.GetComponent<SliderJoint2D>());
 	        }
 			PickableObject pickableObj;
 	        Rigidbody2D rig;
 	
-	        pickableObj = v.pickedObject.GetComponent<PickableObject>();
-	        rig = v.pickedObject.GetComponent<Rigidbody2D>();
+	        pickableObj = wunderTool.pickedObject.GetComponent<PickableObject>();
+	        rig = wunderTool.pickedObject.GetComponent<Rigidbody2D>();
 			
 	        rig.constraints = RigidbodyConstraints2D.None;
 	        rig.drag = 1f;
@@ -75,7 +75,7 @@ public class ExplodingObject : MonoBehaviour {
 	        
 	        pickableObj.isPicked = false;
 	        pickableObj.isPickable = false;
-	        v.pickedObject = null;
+	        wunderTool.pickedObject = null;
 	    }
 
         transform.parent = null;
@@ -114,10 +114,10 @@ public class ExplodingObject : MonoBehaviour {
     // called by the quadfracturer after explosion
 	// add a random explosion force to all fractured object
     public void OnEndSplit(List<D2dDestructible> clones) {
-        foreach (D2dDestructible newGrouped in clones) {
+        foreach (D2dDestructible clone in clones) {
         	float randomX = Random.Range(-explosionForce, explosionForce);
         	float randomY = Random.Range(-explosionForce, explosionForce);
-        	newGrouped.gameObject.GetComponent<Rigidbody2D>().AddForce(new Vector2(randomX, randomY),ForceMode2D.Impulse);
+        	clone.gameObject.GetComponent<Rigidbody2D>().AddForce(new Vector2(randomX, randomY),ForceMode2D.Impulse);
         }
     }
 }

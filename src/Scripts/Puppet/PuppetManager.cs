@@ -16,26 +16,26 @@ public class PuppetManager : MonoBehaviour {
         skelAnim.state.SetAnimation(0, "init", false);
     }
 
-    public void ActivateIK(string a1, string a2, string a3) {
+    public void ActivateIK(string armLeftAnim, string armRightAnim, string headAnim) {
         skelAnim.state.ClearTracks();
 
         skelAnim.state.SetAnimation(0, "stop-glow", false);
 
-        if (a1 != string.Empty) {
-            skelAnim.state.SetAnimation(1, "pantomime-"+a1, false);
+        if (armLeftAnim != string.Empty) {
+            skelAnim.state.SetAnimation(1, "pantomime-"+armLeftAnim, false);
         }
-        if (a2 != string.Empty) {
-            skelAnim.state.SetAnimation(2, "pantomime-"+a2, false);
+        if (armRightAnim != string.Empty) {
+            skelAnim.state.SetAnimation(2, "pantomime-"+armRightAnim, false);
         }
-        if (a3 != string.Empty) {
-            skelAnim.state.SetAnimation(3, "pantomime-"+a3, false);
+        if (headAnim != string.Empty) {
+            skelAnim.state.SetAnimation(3, "pantomime-"+headAnim, false);
         }
     } 
 
-    public void ActivateSyringe(string a) {
+    public void ActivateSyringe(string anim) {
         skelAnim.state.ClearTracks();
 
         skelAnim.state.SetAnimation(0, "stop-glow", false);
-        skelAnim.state.SetAnimation(1, "syringe-"+a, false);
+        skelAnim.state.SetAnimation(1, "syringe-"+anim, false);
     }
 }

@@ -188,10 +188,10 @@ public class NeedleSystem : MonoBehaviour {
 
 
 			// Set visual line sorting order
-			Canvas vCanvas = needleLines[needleLines.Count-1].vLine.rectTransform.gameObject.AddComponent<Canvas>();
-			vCanvas.overrideSorting = true;
-			vCanvas.sortingLayerName = "patients-front";
-			vCanvas.sortingOrder = needleLines[needleLines.Count-1].finalSortingOrder;
+			Canvas lineCanvas = needleLines[needleLines.Count-1].vLine.rectTransform.gameObject.AddComponent<Canvas>();
+			lineCanvas.overrideSorting = true;
+			lineCanvas.sortingLayerName = "patients-front";
+			lineCanvas.sortingOrder = needleLines[needleLines.Count-1].finalSortingOrder;
 
 			// Create new line
 			VectorLine.Destroy(ref needleLines[needleLines.Count-1].cLine);
