@@ -59,13 +59,13 @@ public class EdibleManager : MonoBehaviour
 		this.ledgerColl.enabled = false;
 	}
 
-	public void StartEdibleChallenge(string obj, int amount, BlockManager.Block block)
+	public void StartEdibleChallenge(string edibleName, int amount, BlockManager.Block block)
 	{
 		ResetEverything();
-		StartCoroutine( StartEdibleChallengeRoutine(obj, amount, block) );
+		StartCoroutine( StartEdibleChallengeRoutine(edibleName, amount, block) );
 	}
 
-	public IEnumerator StartEdibleChallengeRoutine(string obj, int amount, BlockManager.Block block)
+	public IEnumerator StartEdibleChallengeRoutine(string edibleName, int amount, BlockManager.Block block)
 	{
 		this.edibleChallengeStatus = "spawned";
 		GameObject edibleSymptom = this.symptomManager.SpawnSymptom("special/edible-challenge", GameObject.Find("slot-head-1"), "0/0", Vector2.zero, 0, "visible", false, false, block);
@@ -82,7 +82,7 @@ public class EdibleManager : MonoBehaviour
 		int curingAnim = 1;
 		useLedger = true;
 		
-		switch(obj)
+		switch(edibleName)
 		{
 			case "pill":
 			animAmount = 30;
@@ -160,7 +160,7 @@ public class EdibleManager : MonoBehaviour
 
 		this.edibleChallengeStatus = "active";
 
-		objectSpawner.SpawnEdibles(obj, amount, animAmount, curingAnim.ToString(), block, useLedger);
+		objectSpawner.SpawnEdibles(edibleName, amount, animAmount, curingAnim.ToString(), block, useLedger);
 		
 		yield return new WaitForEndOfFrame();
 		yield return new WaitForEndOfFrame();

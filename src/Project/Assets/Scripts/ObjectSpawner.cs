@@ -43,12 +43,12 @@ public class ObjectSpawner : MonoBehaviour
         }
     }
     
-    public void SpawnObjectsPatient(string obj, BlockManager.Block addToBlock, string anim, int amount)
+    public void SpawnObjectsPatient(string objectName, BlockManager.Block addToBlock, string anim, int amount)
     {
-        StartCoroutine(SpawnObjectsPatientRoutine(obj, addToBlock, anim, amount));
+        StartCoroutine(SpawnObjectsPatientRoutine(objectName, addToBlock, anim, amount));
     }
 
-    public IEnumerator SpawnObjectsPatientRoutine(string obj, BlockManager.Block addToBlock, string anim, int amount)
+    public IEnumerator SpawnObjectsPatientRoutine(string objectName, BlockManager.Block addToBlock, string anim, int amount)
     {
         patientObjectSpawnPause = true;
         
@@ -62,7 +62,7 @@ public class ObjectSpawner : MonoBehaviour
         
         MasterAudio.PlaySound("slap-failed");
         
-        string path = "symptoms/" + obj;
+        string path = "symptoms/" + objectName;
 
         GameObject chosenObject = Resources.Load(path, typeof(GameObject)) as GameObject;
 
@@ -100,11 +100,11 @@ public class ObjectSpawner : MonoBehaviour
         {
             Rigidbody2D rb = spawnedObjects[i].GetComponent<Rigidbody2D>();
             PickableObject po = spawnedObjects[i].GetComponent<PickableObject>();
-            Spine.Unity.SkeletonAnimation anim_ = spawnedObjects[i].GetComponent<Spine.Unity.SkeletonAnimation>();
+            Spine.Unity.SkeletonAnimation skelAnim = spawnedObjects[i].GetComponent<Spine.Unity.SkeletonAnimation>();
 
-            if (anim_ != null)
+            if (skelAnim != null)
             {
-                anim_.state.SetAnimation(100, "fade-in", false);
+                skelAnim.state.SetAnimation(100, "fade-in", false);
             }
             
             if (rb != null)
@@ -124,9 +124,9 @@ public class ObjectSpawner : MonoBehaviour
         }
     }
 
-    public void SpawnObjectStein(string obj)
+    public void SpawnObjectStein(string objectName)
     {
-        string path = "symptoms/" + obj;
+        string path = "symptoms/" + objectName;
         GameObject chosenObject = Resources.Load(path, typeof(GameObject)) as GameObject;
         
         GameObject spawnedObject = Instantiate(chosenObject, steinMouthTransform.position, Quaternion.identity);
@@ -154,9 +154,9 @@ public class ObjectSpawner : MonoBehaviour
     
     public Transform steinMouthTransform;
     
-    public void SpawnObjectBird(string obj)
+    public void SpawnObjectBird(string objectName)
     {
-        string path = "symptoms/" + obj;
+        string path = "symptoms/" + objectName;
         GameObject chosenObject = Resources.Load(path, typeof(GameObject)) as GameObject;
         
         GameObject spawnedObject = Instantiate(chosenObject, birdMouthTransform.position, Quaternion.identity);
@@ -187,14 +187,14 @@ public class ObjectSpawner : MonoBehaviour
     bool dropQueueActive;
     readonly List<GameObject> objectDropQueue = new List<GameObject>();
 
-    public List<GameObject> SpawnObjects(string obj, int amount, BlockManager.Block addToBlock, bool randomRotation, 
+    public List<GameObject> SpawnObjects(string objectName, int amount, BlockManager.Block addToBlock, bool randomRotation, 
         Vector3 offsetSpawnPos, bool flipX = false, bool flipY = false)
     {
         MasterAudio.PlaySound("oven-objects-drop");
 
         List<GameObject> spawnedObjects = new List<GameObject>();
         
-        string path = "symptoms/" + obj;
+        string path = "symptoms/" + objectName;
         GameObject chosenObject = Resources.Load(path, typeof(GameObject)) as GameObject;
 
         for (int i = 0; i < amount; i++)
@@ -303,29 +303,29 @@ public class ObjectSpawner : MonoBehaviour
         }
     }
 
-    public void SpawnObjectsByBlockObject(string obj, int amount, GameObject blockObject, bool randomRotation, Vector3 offsetSpawnPos)
+    public void SpawnObjectsByBlockObject(string objectName, int amount, GameObject blockObject, bool randomRotation, Vector3 offsetSpawnPos)
     {
         BlockManager.Block block = blockManager.activeRecipe.blocks.Find(b => b.blockObjects.Contains(blockObject));
         
-        SpawnObjects(obj, amount, block, randomRotation, offsetSpawnPos, false, false);
+        SpawnObjects(objectName, amount, block, randomRotation, offsetSpawnPos, false, false);
     }
 
-    public void SpawnObjectsVoid(string obj, int amount, bool randomRotation, Vector3 offsetSpawnPos)
+    public void SpawnObjectsVoid(string objectName, int amount, bool randomRotation, Vector3 offsetSpawnPos)
     {
-        SpawnObjects(obj, amount, null, randomRotation, offsetSpawnPos, false, false);
+        SpawnObjects(objectName, amount, null, randomRotation, offsetSpawnPos, false, false);
     }
 
-    public void SpawnEdibles(string obj, int amount, int animAmount, string curingAnim, BlockManager.Block block, bool useLedger)
+    public void SpawnEdibles(string objectName, int amount, int animAmount, string curingAnim, BlockManager.Block block, bool useLedger)
     {
-        StartCoroutine(SpawnEdiblesRoutine(obj, amount, animAmount, curingAnim, block, useLedger));
+        StartCoroutine(SpawnEdiblesRoutine(objectName, amount, animAmount, curingAnim, block, useLedger));
     }
 
-    IEnumerator SpawnEdiblesRoutine(string obj, int amount, int animAmount, string curingAnim, BlockManager.Block block, bool useLedger)
+    IEnumerator SpawnEdiblesRoutine(string objectName, int amount, int animAmount, string curingAnim, BlockManager.Block block, bool useLedger)
     {
         if (patientManager.patientStatus == "entered" || patientManager.patientStatus == "ready")
         {
             int curingAnimSpawnIndex = UnityEngine.Random.Range(0, amount);
-            List<GameObject> spawnedObjects = SpawnObjects(obj, amount, null, true, Vector3.zero, false, false);
+            List<GameObject> spawnedObjects = SpawnObjects(objectName, amount, null, true, Vector3.zero, false, false);
             
             yield return new WaitForEndOfFrame();
 
