@@ -148,9 +148,9 @@ public class SpriteFader : MonoBehaviour {
 			if (!ignoreTimeScale) {
 				a += fadeSpeed * Time.deltaTime;
 			} else {
-				float t = Time.realtimeSinceStartup;
-				delta = t - lastInterval;
-				lastInterval = t;
+				float now = Time.realtimeSinceStartup;
+				delta = now - lastInterval;
+				lastInterval = now;
 				a += fadeSpeed * delta * .6f;
 			}
 			if (a >= 1) {
@@ -180,9 +180,9 @@ public class SpriteFader : MonoBehaviour {
 			if (!ignoreTimeScale) {
 				a -= fadeSpeed * Time.deltaTime;
 			} else {
-				float t = Time.realtimeSinceStartup;
-				delta = t - lastInterval;
-				lastInterval = t;
+				float now = Time.realtimeSinceStartup;
+				delta = now - lastInterval;
+				lastInterval = now;
 				a -= fadeSpeed * delta * .6f;
 			}
 			if (a <= 0) {
