@@ -140,8 +140,7 @@ public class PickableObject : MonoBehaviour
 			this.attachmentAreaStrings.Add(this.attachmentAreas[i].areaName);
 		}
 		this.objectName = base.gameObject.name;
-		string str = "(Clone)";
-		if (this.objectName.Contains(str))
+		if (this.objectName.Contains("(Clone)"))
 		{
 			this.objectName = this.objectName.Remove(this.objectName.Length - 7);
 		}
@@ -202,18 +201,18 @@ public class PickableObject : MonoBehaviour
 
 	public void AutoSetAttachmentArea(string bodyPart, int areaID)
 	{
-		string arg;
+		string side;
 		if (this.originObject.GetComponent<StatusManager>().attachmentSlot.area.Contains("right"))
 		{
-			arg = "right";
+			side = "right";
 		}
 		else
 		{
-			arg = "left";
+			side = "left";
 		}
-		string text = bodyPart + "-" + arg;
-		this.attachmentAreas[areaID].areaName = text;
-		this.attachmentAreaStrings[areaID] = text;
+		string areaName = bodyPart + "-" + side;
+		this.attachmentAreas[areaID].areaName = areaName;
+		this.attachmentAreaStrings[areaID] = areaName;
 	}
 
 	public void SetPickable(bool stayPinned)
@@ -267,21 +266,17 @@ public class PickableObject : MonoBehaviour
 		{
 			foreach (Renderer renderer in this.renderedParts.renderers)
 			{
-				Renderer renderer2 = renderer;
-				renderer2.sortingOrder += 1500;
-				Renderer renderer3 = renderer;
-				renderer3.sortingOrder -= this.currentSortingOrderOffset;
+				renderer.sortingOrder += 1500;
+				renderer.sortingOrder -= this.currentSortingOrderOffset;
 			}
 			if (this.statusManager != null)
 			{
 				for (int i = 0; i < this.statusManager.ownedSymbioticSymptoms.Count; i++)
 				{
-					foreach (Renderer renderer4 in this.statusManager.ownedSymbioticSymptoms[i].GetComponent<RenderedParts>().renderers)
+					foreach (Renderer renderer in this.statusManager.ownedSymbioticSymptoms[i].GetComponent<RenderedParts>().renderers)
 					{
-						Renderer renderer5 = renderer4;
-						renderer5.sortingOrder += 1500;
-						Renderer renderer6 = renderer4;
-						renderer6.sortingOrder -= this.currentSortingOrderOffset;
+						renderer.sortingOrder += 1500;
+						renderer.sortingOrder -= this.currentSortingOrderOffset;
 					}
 				}
 			}
@@ -351,8 +346,8 @@ public class PickableObject : MonoBehaviour
 	{
 		if (this.respawnAnimation != string.Empty)
 		{
-			SkeletonAnimation component = base.GetComponent<SkeletonAnimation>();
-			component.state.SetAnimation(0, this.respawnAnimation, false);
+			SkeletonAnimation skelAnim = base.GetComponent<SkeletonAnimation>();
+			skelAnim.state.SetAnimation(0, this.respawnAnimation, false);
 		}
 	}
 
@@ -383,12 +378,12 @@ public class PickableObject : MonoBehaviour
 	{
 		if (this.useProxyAttacher == null && base.tag != "bodyCollider" && this.isPickable && !this.isAttached && this.isPicked && coll.tag == "attachmentArea" && this.attachmentArea == null)
 		{
-			AttachmentArea component = coll.GetComponent<AttachmentArea>();
-			if (!component.isOven && component.isReady && !component.occupiedBy.Contains(base.gameObject) && component.occupiedBy.Count < component.maxOccupation)
+			AttachmentArea area = coll.GetComponent<AttachmentArea>();
+			if (!area.isOven && area.isReady && !area.occupiedBy.Contains(base.gameObject) && area.occupiedBy.Count < area.maxOccupation)
 			{
 				this.attachmentArea = coll.gameObject;
 			}
-			else if (component.isOven)
+			else if (area.isOven)
 			{
 				if (this.attachmentAreas.Find((PickableObject.WantedAttachmentArea ar) => ar.areaName == "oven") != null)
 				{
@@ -398,8 +393,8 @@ public class PickableObject : MonoBehaviour
 		}
 		else if (this.useProxyAttacher == null && base.tag != "bodyCollider" && this.isPickable && !this.isAttached && !this.isPicked && coll.tag == "attachmentArea" && this.attachmentArea == null)
 		{
-			AttachmentArea component2 = coll.GetComponent<AttachmentArea>();
-			if (component2.isOven && component2.isReady && this.attachmentAreas.Find((PickableObject.WantedAttachmentArea ar) => ar.areaName == "oven") != null && !component2.occupiedBy.Contains(base.gameObject))
+			AttachmentArea area = coll.GetComponent<AttachmentArea>();
+			if (area.isOven && area.isReady && this.attachmentAreas.Find((PickableObject.WantedAttachmentArea ar) => ar.areaName == "oven") != null && !area.occupiedBy.Contains(base.gameObject))
 			{
 				this.attachmentArea = coll.gameObject;
 				this.wunderTool.PinObject(this.attachmentArea, base.gameObject);
