@@ -283,7 +283,6 @@ public class SavegameSystem : MonoBehaviour {
 		BinaryFormatter bf = new BinaryFormatter();
 		using (FileStream file = File.Create (Application.persistentDataPath + "-player-prefs.wds")) {
 			bf.Serialize (file, playerPrefs);
-			int fileSize = (int)file.Length;
 		}
 	}
 	
