@@ -479,9 +479,9 @@ public class SavegameSystem : MonoBehaviour {
 	
 	public void ChangePersistentTrigger (string triggerID, bool triggerBool)
 	{
-		PersistentTrigger po = persistentTriggers.Find (t => t.triggerID == triggerID);
-		changedTriggers.Add (new PersistentTrigger { triggerID = po.triggerID, triggerBool = po.triggerBool });
-		po.triggerBool = triggerBool;
+		PersistentTrigger pt = persistentTriggers.Find (t => t.triggerID == triggerID);
+		changedTriggers.Add (new PersistentTrigger { triggerID = pt.triggerID, triggerBool = pt.triggerBool });
+		pt.triggerBool = triggerBool;
 	}
 	
 	public void ResetAllResettableTriggers ()

@@ -49,11 +49,11 @@ public class MenuSystem : MonoBehaviour
         {
             if (SteamRemoteStorage.FileExists("wd-session-savegame.wds"))
             {
-                byte[] jsonRaw = new byte[SteamRemoteStorage.GetFileSize("wd-session-savegame.wds")];
+                byte[] data = new byte[SteamRemoteStorage.GetFileSize("wd-session-savegame.wds")];
             
-                SteamRemoteStorage.FileRead("wd-session-savegame.wds", jsonRaw, SteamRemoteStorage.GetFileSize("wd-session-savegame.wds"));
+                SteamRemoteStorage.FileRead("wd-session-savegame.wds", data, SteamRemoteStorage.GetFileSize("wd-session-savegame.wds"));
 
-                SavegameSystem.instance.ByteArrayToFile(Application.persistentDataPath + "-session-savegame.wds", jsonRaw);
+                SavegameSystem.instance.ByteArrayToFile(Application.persistentDataPath + "-session-savegame.wds", data);
             }
         }
         //Cloud Servers SessionSavegame comparison
@@ -423,9 +423,9 @@ public class MenuSystem : MonoBehaviour
         string selectedResolution = resDropdown.captionText.text;
         selectedResolution = selectedResolution.Replace(" ", string.Empty);
         selectedResolution = selectedResolution.Replace("px", string.Empty);
-        List<string> stringArray = selectedResolution.Split('x').ToList();
+        List<string> resolutionParts = selectedResolution.Split('x').ToList();
 
-        Screen.SetResolution(Int32.Parse(stringArray[0]), Int32.Parse(stringArray[1]), Screen.fullScreen);
+        Screen.SetResolution(Int32.Parse(resolutionParts[0]), Int32.Parse(resolutionParts[1]), Screen.fullScreen);
         StartCoroutine(AURoutine());
         
         StartCoroutine(DelayedSyncAndSave());
