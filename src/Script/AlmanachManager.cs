@@ -96,33 +96,33 @@ public class AlmanachManager : MonoBehaviour
 
     private List<AlmanachScrap> actFilteredScraps(List<AlmanachScrap> list)
     {
-        List<AlmanachScrap> l = new List<AlmanachScrap>();
+        List<AlmanachScrap> filteredScraps = new List<AlmanachScrap>();
 
-        int h = SavegameSystem.instance.highestSavegameValue;
+        int highestSavegameValue = SavegameSystem.instance.highestSavegameValue;
         
-        if (h > 200)
+        if (highestSavegameValue > 200)
         {
-            l.AddRange(list.FindAll(s => s.page == 2));
+            filteredScraps.AddRange(list.FindAll(s => s.page == 2));
         }
-        if (h > 300)
+        if (highestSavegameValue > 300)
         {
-            l.AddRange(list.FindAll(s => s.page == 3));
+            filteredScraps.AddRange(list.FindAll(s => s.page == 3));
         }
-        if (h > 400)
+        if (highestSavegameValue > 400)
         {
-            l.AddRange(list.FindAll(s => s.page == 4));
+            filteredScraps.AddRange(list.FindAll(s => s.page == 4));
         }
-        if (h > 500)
+        if (highestSavegameValue > 500)
         {
-            l.AddRange(list.FindAll(s => s.page == 5));
+            filteredScraps.AddRange(list.FindAll(s => s.page == 5));
         }
 
-        l.AddRange(list.FindAll(s => s.page == 1));
-        l.AddRange(list.FindAll(s => s.page == 6));
-        l.AddRange(list.FindAll(s => s.page == 7));
-        l.AddRange(list.FindAll(s => s.page == 8));
+        filteredScraps.AddRange(list.FindAll(s => s.page == 1));
+        filteredScraps.AddRange(list.FindAll(s => s.page == 6));
+        filteredScraps.AddRange(list.FindAll(s => s.page == 7));
+        filteredScraps.AddRange(list.FindAll(s => s.page == 8));
 
-        return l;
+        return filteredScraps;
     }
 
     public void PickupScrap(bool isAshScrap, GameObject scrapGO)
@@ -187,8 +187,8 @@ public class AlmanachManager : MonoBehaviour
                 DarkTonic.MasterAudio.MasterAudio.PlaySound("scrap-collect-duplicate", 1);
             }
 
-            GameObject c = Instantiate(scrapConfetti, scrapGO.transform.position, Quaternion.identity);
-            c.GetComponent<PlaygroundParticlesC>().emit = true;
+            GameObject confetti = Instantiate(scrapConfetti, scrapGO.transform.position, Quaternion.identity);
+            confetti.GetComponent<PlaygroundParticlesC>().emit = true;
         }
 
         // quest scrap
@@ -214,33 +214,33 @@ public class AlmanachManager : MonoBehaviour
                 DarkTonic.MasterAudio.MasterAudio.PlaySound("scrap-collect-duplicate", 1);
             }
 
-            int d = p != null ? p.questAct : 0;
+            int act = p != null ? p.questAct : 0;
             int pos = p != null ? p.questPosition : 0;
             
-            if (d == 1 && pos == 22)
+            if (act == 1 && pos == 22)
             {
                 SteamAchievements.instance.SetAchievement("CIGARETTE_SCRAP");
-            } else if (d == 2 && pos == 16)
+            } else if (act == 2 && pos == 16)
             {
                 SteamAchievements.instance.SetAchievement("PARTY_INVITATION_SCRAP");
             }
-            else if (d == 2 && pos == 20)
+            else if (act == 2 && pos == 20)
             {
                 SteamAchievements.instance.SetAchievement("WEDDING_RING_SCRAP");
             }
-            else if (d == 3 && pos == 20)
+            else if (act == 3 && pos == 20)
             {
                 SteamAchievements.instance.SetAchievement("CHICKEN_LEG_SCRAP");
             }
-            else if (d == 4 && pos == 13)
+            else if (act == 4 && pos == 13)
             {
                 SteamAchievements.instance.SetAchievement("INSPECTOR_SCRAP_1");
             }
-            else if (d == 4 && pos == 26)
+            else if (act == 4 && pos == 26)
             {
                 SteamAchievements.instance.SetAchievement("INSPECTOR_SCRAP_2");
             }
-            else if (d == 5 && pos == 10)
+            else if (act == 5 && pos == 10)
             {
                 SteamAchievements.instance.SetAchievement("GHOSTJEWEL_SCRAP");
             }
@@ -250,8 +250,8 @@ public class AlmanachManager : MonoBehaviour
                 SteamAchievements.instance.SetAchievement("ALL_SPECIAL_SCRAPS_COLLECTED");
             }
 
-            GameObject c = Instantiate(scrapConfetti, scrapGO.transform.position, Quaternion.identity);
-            c.GetComponent<PlaygroundParticlesC>().emit = true;
+            GameObject confetti = Instantiate(scrapConfetti, scrapGO.transform.position, Quaternion.identity);
+            confetti.GetComponent<PlaygroundParticlesC>().emit = true;
 
             
         }

@@ -95,16 +95,16 @@ public class BirdManager : MonoBehaviour
         skelAnim.state.SetAnimation(100, "letter-open", false);
         coll.enabled = false;
 
-        int a = PatientManager.instance.currentAct;
+        int newspaper = PatientManager.instance.currentAct;
 
         if (PatientManager.instance.currentAct == 5 && PatientManager.instance.currentPosition > 25)
         {
-            a = 6;
+            newspaper = 6;
         }
 
-        if (SavegameSystem.instance.highestNewspaperRead < a)
+        if (SavegameSystem.instance.highestNewspaperRead < newspaper)
         {
-            SavegameSystem.instance.highestNewspaperRead = a;
+            SavegameSystem.instance.highestNewspaperRead = newspaper;
             SavegameSystem.instance.SaveScrapsSavegame();
         }
     }
