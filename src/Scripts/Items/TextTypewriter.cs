@@ -65,8 +65,8 @@ public class TextTypewriter : MonoBehaviour
 					{
 						// no extra pause after "Mr." or "Co."
 						if (textInfo.characterCount > counter + 1 && !(textInfo.characterInfo [counter + 1].character == '.')) {
-							string last4 = LastXChars (5);
-							if (!last4.Contains ("Mr") && !last4.Contains ("Co"))
+							string lastChars = LastXChars (5);
+							if (!lastChars.Contains ("Mr") && !lastChars.Contains ("Co"))
 								delay += 0.5f;
 						} else if (textInfo.characterCount == counter + 1) {
 							delay += 0.5f;

@@ -8,16 +8,16 @@ public class FSMPreprocessor : MonoBehaviour
 	
 	void Start () 
 	{
-		PreprocessFMSList ();
+		PreprocessFSMList ();
 	}
 	
-	void PreprocessFMSList ()
+	void PreprocessFSMList ()
 	{
-		foreach (FSMToPreprocessList FSMLists in fsmList)
+		foreach (FSMToPreprocessList fsmToPreprocessList in fsmList)
 		{
-			foreach (PlayMakerFSM playMakerFSMs in FSMLists.fsmList)
+			foreach (PlayMakerFSM fsm in fsmToPreprocessList.fsmList)
 			{
-				playMakerFSMs.Preprocess ();
+				fsm.Preprocess ();
 			}
 		}
 	}
