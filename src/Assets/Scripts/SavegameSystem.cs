@@ -283,7 +283,6 @@ public class SavegameSystem : MonoBehaviour {
 		BinaryFormatter bf = new BinaryFormatter();
 		using (FileStream file = File.Create (Application.persistentDataPath + "-player-prefs.wds")) {
 			bf.Serialize (file, playerPrefs);
-			int fileSize = (int)file.Length;
 		}
 	}
 	
@@ -480,9 +479,9 @@ public class SavegameSystem : MonoBehaviour {
 	
 	public void ChangePersistentTrigger (string triggerID, bool triggerBool)
 	{
-		PersistentTrigger po = persistentTriggers.Find (t => t.triggerID == triggerID);
-		changedTriggers.Add (new PersistentTrigger { triggerID = po.triggerID, triggerBool = po.triggerBool });
-		po.triggerBool = triggerBool;
+		PersistentTrigger pt = persistentTriggers.Find (t => t.triggerID == triggerID);
+		changedTriggers.Add (new PersistentTrigger { triggerID = pt.triggerID, triggerBool = pt.triggerBool });
+		pt.triggerBool = triggerBool;
 	}
 	
 	public void ResetAllResettableTriggers ()
